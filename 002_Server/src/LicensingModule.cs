@@ -1,0 +1,13 @@
+using Autofac;
+
+/// <summary>
+/// Autofac module for CyveTor license management
+/// </summary>
+internal class LicensingModule : Autofac.Module
+{
+  protected override void Load(ContainerBuilder builder)
+  {
+    builder.RegisterType<FileLicenseProvider>().SingleInstance();
+    builder.RegisterType<LicenseValidationService>().As<ILicenseDetailsFactory>().SingleInstance();
+  }
+}

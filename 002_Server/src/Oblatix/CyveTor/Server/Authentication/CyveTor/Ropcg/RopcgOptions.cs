@@ -1,0 +1,6 @@
+namespace Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg;
+
+public class RopcgOptions
+{
+  public string TokenPath { get; set; }
+}
