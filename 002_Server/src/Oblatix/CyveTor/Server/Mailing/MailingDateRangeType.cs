@@ -1,0 +1,13 @@
+/*
+ * The span that a mailed report covers.
+ */
+namespace Oblatix.CyveTor.Server.Mailing;
+
+public enum MailingDateRangeType
+{
+    Day,
+    Week,
+    Month,
+    Year,
+    Custom
+}
