@@ -1,5 +1,100 @@
+/*
+ * The start: builds the program's Autofac container (the parts of the server and their data),
+ * then the ASP.NET Core host as a child scope of it (MVC with Newtonsoft JSON, bearer sign-in,
+ * data protection, the startup services), makes the database and serves.
+ */
+using Autofac;
+using Autofac.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.EntityFrameworkCore;
+using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Authentication.MultiMethod;
+using Oblatix.CyveTor.Server.Cryptography;
+using Oblatix.CyveTor.Server.Data;
+using Oblatix.CyveTor.Server.ExceptionHandling;
+using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.StartupServices;
+using Oblatix.CyveTor.Server.Timelines;
+using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.StartupServices;
+using Oblatix.CyveTor.Shared.Users;
+
 var builder = WebApplication.CreateBuilder(args);
+
+var dataFolder = Path.GetFullPath(builder.Configuration["DataFolder"] ?? "data");
+Directory.CreateDirectory(dataFolder);
+TripleDesKeyFile.Load(dataFolder);
+
+var programServices = new ServiceCollection();
+programServices.AddSingleton<IConfiguration>(builder.Configuration);
+programServices.AddLogging(logging => logging.AddConfiguration(builder.Configuration.GetSection("Logging")).AddConsole());
+programServices.AddDbContextFactory<ServerDbContext>(options => options.UseSqlite($"Data Source={Path.Combine(dataFolder, "cyvetor.db")}"));
+programServices.AddSingleton(TimeProvider.System);
+
+var containerBuilder = new ContainerBuilder();
+containerBuilder.Populate(programServices);
+
+// Server core
+containerBuilder.RegisterType<GlobalAppSettings>().SingleInstance();
+containerBuilder.RegisterType<GlobalSettingsXmlRepository>().SingleInstance();
+containerBuilder.RegisterType<MultitenancySettings>().As<IMultitenancySettings>().SingleInstance();
+containerBuilder.RegisterType<EffectiveAuthenticationTypeReader>().As<IEffectiveAuthenticationTypeReader>().SingleInstance();
+containerBuilder.RegisterType<UserContextScopeFactory>().As<IUserContextScopeFactory>().SingleInstance();
+containerBuilder.RegisterType<UserContextFactory>().SingleInstance();
+containerBuilder.RegisterType<UserAccessor>().AsImplementedInterfaces().SingleInstance();
+containerBuilder.RegisterType<TenantAccessor>().AsImplementedInterfaces().SingleInstance();
+containerBuilder.RegisterType<AuthorizationTokenAccessor>().AsImplementedInterfaces().SingleInstance();
+containerBuilder.RegisterType<UserDatabase>().As<IUserDatabase>().SingleInstance();
+containerBuilder.RegisterType<TimelineService>().AsImplementedInterfaces().SingleInstance();
+containerBuilder.RegisterType<MultiMethodCredentialProvider>().SingleInstance();
+containerBuilder.RegisterType<MultiMethodCredentialsStartupService>().As<IStartupService>();
+
+// Users and sign-in
+
+// Licence and setup
+
+// My timelines
+
+// MCP tools
+
+// Team workplace report
+
+// ConnectWise plug-in
+
+var container = containerBuilder.Build();
+
+using (var db = container.Resolve<IDbContextFactory<ServerDbContext>>().CreateDbContext())
+{
+    db.Database.EnsureCreated();
+}
+
+// The host logs through the program's logger providers, so each message is written once.
+builder.Logging.ClearProviders();
+builder.Host.UseServiceProviderFactory(new AutofacChildLifetimeScopeServiceProviderFactory(container.BeginLifetimeScope()));
+builder.Services.AddControllers(options => options.Filters.Add<ExceptionStatusCodeFilter>()).AddNewtonsoftJson();
+builder.Services.AddAuthentication(BearerTokenAuthenticationHandler.SchemeName)
+    .AddScheme<AuthenticationSchemeOptions, BearerTokenAuthenticationHandler>(BearerTokenAuthenticationHandler.SchemeName, null);
+builder.Services.AddAuthorization();
+builder.Services.AddSingleton<IAuthorizationHandler, MultiMethodScopeAuthorizationHandler>();
+builder.Services.AddCyveTorDataProtection(container);
+builder.Services.AddHostedService<StartupServicesRunner>();
+
+// Host services of the parts
+
+
 var app = builder.Build();
+
+app.UseAuthentication();
+app.UseMiddleware<UserContextMiddleware>();
+app.UseAuthorization();
+app.MapControllers();
+
+// Endpoints of the parts
+
+
 app.Run();
 
 public partial class Program;

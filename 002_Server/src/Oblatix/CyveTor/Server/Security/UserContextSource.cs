@@ -1,0 +1,10 @@
+/*
+ * Where an operating user context comes from.
+ */
+namespace Oblatix.CyveTor.Server.Security;
+
+public enum UserContextSource
+{
+    Request,
+    Startup
+}

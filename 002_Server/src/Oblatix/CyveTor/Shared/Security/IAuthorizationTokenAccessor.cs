@@ -1,0 +1,9 @@
+/*
+ * Gives the authorization token of the current caller.
+ */
+namespace Oblatix.CyveTor.Shared.Security;
+
+public interface IAuthorizationTokenAccessor
+{
+    AuthorizationToken Token { get; }
+}

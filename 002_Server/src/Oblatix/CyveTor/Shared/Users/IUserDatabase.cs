@@ -1,0 +1,19 @@
+/*
+ * Reads and writes server users.
+ */
+namespace Oblatix.CyveTor.Shared.Users;
+
+public interface IUserDatabase
+{
+    Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Every user that is not deleted, archived ones included.
+    /// </summary>
+    Task<ServerUser[]> GetAllUsersAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// Inserts a user with no id, updates one with an id, and returns it as stored.
+    /// </summary>
+    Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken = default);
+}

@@ -1,0 +1,20 @@
+using Microsoft.AspNetCore.DataProtection;
+using Oblatix.CyveTor.Shared.AppSettings;
+
+namespace CyveTor.Server.Tests.Core;
+
+public class StartTests
+{
+    [Fact]
+    public void DataProtectionKeysAreKeptEncryptedInTheGlobalSettings()
+    {
+        using var server = new ServerFactory();
+        var protector = server.Services.GetRequiredService<IDataProtectionProvider>().CreateProtector("test");
+
+        Assert.Equal("secret", protector.Unprotect(protector.Protect("secret")));
+        var stored = server.Services.GetRequiredService<GlobalAppSettings>().GetSnapshotForGlobalScope().Get<string>("keys.dataProtection");
+        Assert.DoesNotContain("<key", stored);
+        Assert.Contains("<key", TripleDesCipher.DecryptText(stored!));
+        Assert.True(File.Exists(Path.Combine(server.DataFolder, "cyvetor.db")));
+    }
+}
