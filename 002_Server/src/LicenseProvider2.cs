@@ -37,7 +37,7 @@ internal class LicenseProvider2
             return LicenseInfo.vnu;
         }
 
-        var license = licenseDetailsFactory.__n17ee6ac16a512c9cb63df51d(serializedLicense.ProductCode, serializedLicense.SerialNumber);
+        var license = licenseDetailsFactory.ValidateLicense(serializedLicense.ProductCode, serializedLicense.SerialNumber);
         if (license == null) return null;
 
         return new LicenseInfo(serializedLicense, license);

@@ -4,6 +4,7 @@
  */
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Security;
 
 namespace Oblatix.CyveTor.Server.ExceptionHandling;
@@ -15,6 +16,8 @@ public class ExceptionStatusCodeFilter : IExceptionFilter
         int? statusCode = context.Exception switch
         {
             UnauthorizedOperationException => 403,
+            NotFoundException => 404,
+            OperationValidationException => 400,
             _ => null
         };
 
