@@ -36,6 +36,7 @@ programServices.AddSingleton(TimeProvider.System);
 
 var containerBuilder = new ContainerBuilder();
 containerBuilder.Populate(programServices);
+containerBuilder.RegisterModule<LicensingModule>();
 
 // Server core
 containerBuilder.RegisterType<GlobalAppSettings>().SingleInstance();
