@@ -54,6 +54,27 @@ containerBuilder.RegisterType<MultiMethodCredentialProvider>().SingleInstance();
 containerBuilder.RegisterType<MultiMethodCredentialsStartupService>().As<IStartupService>();
 
 // Users and sign-in
+containerBuilder.RegisterType<UserService>().As<IUserService>().InstancePerLifetimeScope();
+containerBuilder.RegisterType<OwnerAccountStartupService>().As<IStartupService>();
+containerBuilder.RegisterType<PasswordHasher>().SingleInstance();
+containerBuilder.RegisterType<PasswordRehasher>().SingleInstance();
+containerBuilder.RegisterType<TokenGenerator>().SingleInstance();
+containerBuilder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Links.Uris>().As<Oblatix.CyveTor.Server.Links.IUris>();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Plugins.PluginServiceProvider>().As<Oblatix.CyveTor.Shared.Plugins.IPluginServiceProvider>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timesheets.TimesheetDatabase>().As<Oblatix.CyveTor.Shared.Timesheets.ITimesheetDatabase>().SingleInstance();
+containerBuilder.RegisterTypes(
+    typeof(Oblatix.CyveTor.Server.Security.ServerRoles.ServerRoleDatabase), typeof(Oblatix.CyveTor.Shared.Teams.TeamDatabase),
+    typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveService), typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveTypeDatabase),
+    typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves.AnnualLeaveDatabase), typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves.AssignmentUpdaterFactory),
+    typeof(Oblatix.CyveTor.Server.Screenshots.ScreenshotsDiagnosticsService), typeof(Oblatix.CyveTor.Server.Notifications.NotificationService),
+    typeof(Oblatix.CyveTor.Server.Plugins.TagCombinationsStore.TagCombinationListDatabase), typeof(Oblatix.CyveTor.Shared.Invoicing.Invoices.InvoiceDatabase),
+    typeof(Oblatix.CyveTor.Shared.Invoicing.InvoicingClientDatabase), typeof(Oblatix.CyveTor.Server.SharedReports.SharedReportsDatabase),
+    typeof(Oblatix.CyveTor.Shared.Runtime.RuntimeContext), typeof(Oblatix.CyveTor.Shared.Ai.Chat.ChatRunRegistry),
+    typeof(Oblatix.CyveTor.Server.Ai.Tagging.Logging.AiTagRunLogDatabase), typeof(AuthTokenDatabase), typeof(AuthAuthorizationDatabase),
+    typeof(Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiTokens.ApiTokenDatabase),
+    typeof(Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiUsages.ApiUsageDatabase), typeof(DirectoryAccountStateDatabase)).SingleInstance();
+containerBuilder.RegisterBuildCallback(scope => Oblatix.CyveTor.Shared.Logging.ApplicationLog.Logger = scope.Resolve<ILoggerFactory>().CreateLogger("CyveTor"));
 
 // Licence and setup
 containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
@@ -85,9 +106,12 @@ builder.Services.AddCyveTorDataProtection(container);
 builder.Services.AddHostedService<StartupServicesRunner>();
 
 // Host services of the parts
+builder.Services.Configure<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgOptions>(o => o.TokenPath = builder.Configuration["TokenPath"] ?? "/token");
 
 
 var app = builder.Build();
+app.UseMiddleware<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgResponseMiddleware>();
+app.UseMiddleware<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgMiddleware>();
 
 app.UseAuthentication();
 app.UseMiddleware<UserContextMiddleware>();

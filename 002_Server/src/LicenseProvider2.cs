@@ -42,4 +42,16 @@ internal class LicenseProvider2
 
         return new LicenseInfo(serializedLicense, license);
     }
+
+    /// <summary>
+    /// The same job as GetLicense, under the name that the users code reads it by.
+    /// </summary>
+    public LicenseInfo TryReadLicensePermissions() => GetLicense();
+
+    /// <summary>
+    /// Stands for the installed licence in the users it counts: the hash of its key, or null
+    /// without a licence.
+    /// </summary>
+    public string GetAuthenticityToken()
+        => GetLicense() is { } license ? LicenseKeyHashGenerator.GenerateHash(license.License.ToKeyString()) : null;
 }

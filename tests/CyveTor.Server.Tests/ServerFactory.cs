@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
 using Autofac;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -24,8 +25,20 @@ public class ServerFactory : WebApplicationFactory<Program>
     /// </summary>
     public ILifetimeScope Container => Services.GetRequiredService<ILifetimeScope>();
 
+    // TripleDesCipher holds one key for the whole process, so every server of a test run is given
+    // the same key file; servers started side by side then read each other's secrets right.
+    private static readonly string[] KeyFileLines = MakeKeyFileLines();
+
+    private static string[] MakeKeyFileLines()
+    {
+        using var tripleDes = TripleDES.Create();
+        return [Convert.ToBase64String(tripleDes.Key), Convert.ToBase64String(tripleDes.IV)];
+    }
+
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
+        Directory.CreateDirectory(DataFolder);
+        File.WriteAllLines(Path.Combine(DataFolder, "tripledes.key"), KeyFileLines);
         builder.UseSetting("DataFolder", DataFolder);
         foreach (var (key, value) in Settings)
         {

@@ -1,5 +1,7 @@
+using Autofac;
 using Microsoft.AspNetCore.DataProtection;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests.Core;
 
@@ -16,5 +18,13 @@ public class StartTests
         Assert.DoesNotContain("<key", stored);
         Assert.Contains("<key", TripleDesCipher.DecryptText(stored!));
         Assert.True(File.Exists(Path.Combine(server.DataFolder, "cyvetor.db")));
+    }
+
+    [Fact]
+    public async Task OwnerAccountIsMadeAtStartAsAdmin()
+    {
+        using var server = new ServerFactory();
+        var owner = Assert.Single(await server.Container.Resolve<IUserDatabase>().GetAllUsersAsync());
+        Assert.Equal(("owner", "owner@example.com", true, false), (owner.Username, owner.Email, owner.IsAdmin, owner.Archived));
     }
 }

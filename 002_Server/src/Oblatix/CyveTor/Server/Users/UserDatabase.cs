@@ -1,5 +1,6 @@
 /*
- * The user database on the server's SQLite database.
+ * The user database on the server's SQLite database. Reads and writes use a context of their own,
+ * or the one of the connection that OpenConnection opened in the same flow.
  */
 using Microsoft.EntityFrameworkCore;
 using Oblatix.CyveTor.Server.Data;
@@ -10,9 +11,13 @@ namespace Oblatix.CyveTor.Server.Users;
 
 public class UserDatabase(IDbContextFactory<ServerDbContext> dbContextFactory, TimeProvider timeProvider) : IUserDatabase
 {
+    private readonly AsyncLocal<ServerDbContext?> _connection = new();
+
     public async Task<ServerUser[]> GetAsync(UserDatabaseQuery query, CancellationToken cancellationToken = default)
     {
-        await using var db = await dbContextFactory.CreateDbContextAsync(cancellationToken).ConfigureAwait(false);
+        var connection = _connection.Value;
+        await using var owned = connection == null ? await dbContextFactory.CreateDbContextAsync(cancellationToken).ConfigureAwait(false) : null;
+        var db = connection ?? owned!;
         var users = db.Users.AsNoTracking();
         if (!query.IncludeArchived) users = users.Where(u => !u.Archived);
         if (!query.IncludeMarkedAsDeleted) users = users.Where(u => !u.Deleted);
@@ -26,7 +31,9 @@ public class UserDatabase(IDbContextFactory<ServerDbContext> dbContextFactory, T
 
     public async Task<ServerUser> SaveAsync(ServerUser user, CancellationToken cancellationToken = default)
     {
-        await using var db = await dbContextFactory.CreateDbContextAsync(cancellationToken).ConfigureAwait(false);
+        var connection = _connection.Value;
+        await using var owned = connection == null ? await dbContextFactory.CreateDbContextAsync(cancellationToken).ConfigureAwait(false) : null;
+        var db = connection ?? owned!;
         var saved = user with { UpdatedUtcTime = timeProvider.GetUtcDateTimeNow() };
         if (saved.Id == 0)
         {
@@ -38,6 +45,14 @@ public class UserDatabase(IDbContextFactory<ServerDbContext> dbContextFactory, T
         }
 
         await db.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+        db.ChangeTracker.Clear();
         return saved;
+    }
+
+    public UserDatabaseConnection OpenConnection()
+    {
+        var db = dbContextFactory.CreateDbContext();
+        _connection.Value = db;
+        return new UserDatabaseConnection(db, () => _connection.Value = null);
     }
 }

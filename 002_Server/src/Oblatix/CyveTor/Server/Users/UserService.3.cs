@@ -8,22 +8,12 @@
  */
 using System.Runtime.CompilerServices;
 using Autofac;
-using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
-using Oblatix.CyveTor.Server.Organisations;
-using Oblatix.CyveTor.Server.Organisations.OrganisationSettings;
-using Oblatix.CyveTor.Server.ProductivityAndCategories;
-using Oblatix.CyveTor.Server.Reports.Extensions;
 using Oblatix.CyveTor.Server.Settings;
-using Oblatix.CyveTor.Server.Settings.SettingsServer;
-using Oblatix.CyveTor.Server.Teams;
 using Oblatix.CyveTor.Server.Timelines;
 using Oblatix.CyveTor.Shared;
-using Oblatix.CyveTor.Shared.Licensing;
 using Oblatix.CyveTor.Shared.Profiling;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories;
-using Oblatix.CyveTor.Shared.Settings.Common;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.TimeProviders;
 using Oblatix.CyveTor.Shared.Timelines;

@@ -15,10 +15,8 @@ using Oblatix.CyveTor.Shared.Users;
 using Oblatix.CyveTor.Server.Settings;
 using System.Threading;
 using System.Threading.Tasks;
-using Persic.Database;
 using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.AppSettings;
-using Oblatix.CyveTor.Shared.Database;
 using Oblatix.CyveTor.Shared.Profiling;
 
 namespace Oblatix.CyveTor.Server.Users

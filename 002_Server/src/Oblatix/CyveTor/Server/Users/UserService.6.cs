@@ -4,7 +4,6 @@
  * calls for the same user. New users are saved archived once active users reach the licence limit.
  * The batch method resolves sources one after another.
  */
-using Oblatix.CyveTor.Server.ClientStates;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Users;
 

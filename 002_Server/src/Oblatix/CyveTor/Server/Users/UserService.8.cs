@@ -5,7 +5,6 @@ using Oblatix.CyveTor.Shared;
 using Oblatix.CyveTor.Shared.Logging;
 using Oblatix.CyveTor.Shared.Profiling;
 using Oblatix.CyveTor.Shared.Users;
-using Oblatix.CyveTor.Shared.Utilities;
 using System.Linq;
 
 namespace Oblatix.CyveTor.Server.Users

@@ -1,11 +1,8 @@
 /*
- * Manages server users: finds or creates them at login, deletes them, syncs directory details,
- * renames clashing usernames and toggles account locks. Login calls enter GetOrCreateUserAsync,
- * which serializes work per user internal id. It then picks a path by tenancy settings: a shared
- * tenant, all users of the current tenant under a system context, or the single-tenant path.
- * GetAsync reads a stored user and, when none exists, calls the get-or-create overload only to
- * choose which setting its NotMatchingUserException carries. Batch operations open a connection
- * and an immediate transaction first, make every write inside it and commit once at the end.
+ * Manages server users: the collaborators of the whole class and its constructor, and the batch
+ * jobs that sync directory details and rename clashing usernames. Batch operations open a
+ * connection and an immediate transaction first, make every write inside it and commit once at
+ * the end.
  */
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Authentication.MultiMethod;
@@ -16,13 +13,12 @@ using Oblatix.CyveTor.Server.LeaveOfAbsence;
 using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Data;
 using Oblatix.CyveTor.Server.Security.ServerRoles;
-using Oblatix.CyveTor.Server.Users.Exceptions;
 using Oblatix.CyveTor.Server.Notifications;
 using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Shared.AppSettings;
 using Oblatix.CyveTor.Shared.AsyncHelpers;
-using Oblatix.CyveTor.Shared.ProductivityAndCategories.Settings;
 using Oblatix.CyveTor.Shared.Teams;
 using Oblatix.CyveTor.Shared.Timelines;
 using Oblatix.CyveTor.Shared.Users;
@@ -94,6 +90,12 @@ public partial class UserService : IUserService
     private readonly ApiTokenDatabase? _apiTokenDatabase;
     private readonly ApiUsageDatabase? _apiUsageDatabase;
     private readonly DirectoryAccountStateDatabase? _directoryAccountStateDatabase;
+    // The data context, the settings and the logger under the names that the other parts use.
+    private readonly ServerDbContext _serverDataReadOnly;
+    private readonly ServerDbContext _dataFactory;
+    private readonly IConfiguration _configuration;
+    private readonly LicenseProvider2 _licenceManager;
+    private readonly ILogger _log;
 
     /// <summary>
     /// Fixed to true, so callers always see user records as editable.
@@ -103,7 +105,8 @@ public partial class UserService : IUserService
     // If there are N concurrent calls to this method, it means N users are trying to log in at the same time.
     // This lock makes the part of login process that loads and modifies the User entity single threaded for each user.
     // This makes sure that even if the same user tries to login N+ times at the same time, it still will only create User a maximum of 1 time
-    private readonly AsyncLockWithKey _getOrCreateUserLock = new(true);
+    // Static, since the service is made per lifetime scope (it holds the scope's data context).
+    private static readonly AsyncLockWithKey _getOrCreateUserLock = new(true);
 
     /// <summary>
     /// Every required dependency is stored as given. Only LicenseProvider2 is resolved through
@@ -123,6 +126,7 @@ public partial class UserService : IUserService
         AssignmentUpdaterFactory assignmentUpdaterFactory,
         TimeProvider timeProvider, RuntimeContext runtimeContext, AiTagRunLogDatabase aiTagRunLogDatabase,
         ChatRunRegistry chatRunRegistry, ITimesheetDatabase timesheetDatabase,
+        ServerDbContext serverDataReadOnly, IConfiguration configuration,
         AuthTokenDatabase? authTokenDatabase = null,
         AuthAuthorizationDatabase? authAuthorizationDatabase = null,
         ApiTokenDatabase? apiTokenDatabase = null,
@@ -157,34 +161,17 @@ public partial class UserService : IUserService
         _chatRunRegistry = chatRunRegistry;
         _timesheetDatabase = timesheetDatabase;
         _licenseReader = serviceProvider.GetRequiredService<LicenseProvider2>();
+        _licenceManager = _licenseReader;
+        _serverDataReadOnly = serverDataReadOnly;
+        _dataFactory = serverDataReadOnly;
+        _configuration = configuration;
+        _log = logger;
         _aiTagRunLogDatabase = aiTagRunLogDatabase;
         _authTokenDatabase = authTokenDatabase;
         _authAuthorizationDatabase = authAuthorizationDatabase;
         _apiTokenDatabase = apiTokenDatabase;
         _apiUsageDatabase = apiUsageDatabase;
         _directoryAccountStateDatabase = directoryAccountStateDatabase;
-    }
-
-    /// <summary>
-    /// Leave is refunded to the user before the user row is deleted; if the refund throws, the
-    /// delete is never reached.
-    /// </summary>
-    public async Task DeleteAsync(int userId, CancellationToken cancellationToken)
-    {
-        await _leaveService.RefundLeaveToAssigneeAndDeleteAsync(assigneeUserId: userId, cancellationToken: cancellationToken);
-        await _userDatabase.DeleteAsync(Guid.NewGuid(), userId);
-    }
-
-    /// <summary>
-    /// Clears references left by deleted users, then removes deleted users from teams; the team
-    /// pass runs only if the first call completes without throwing.
-    /// </summary>
-    public async Task RemoveAllDeletedUserReferencesAsync(CancellationToken cancellationToken)
-    {
-        await RemoveDeletedUserReferencesAsync(cancellationToken);
-
-        //Also run teams removal
-        await _teamDatabase.RemoveDeletedUsersFromTeamsAsync(cancellationToken);
     }
 
     /// <summary>
@@ -275,165 +262,5 @@ public partial class UserService : IUserService
         }
 
         transaction.Commit();
-    }
-
-    public async Task<ServerUser[]> GetOrCreateUsersAsync(IEnumerable<IUserSource> userSources, CancellationToken cancellationToken)
-    {
-        // Sources are processed one after another, each taking the per-user lock separately, and
-        // the results keep the input order.
-        var userParts = new List<ServerUser>();
-
-        foreach (var userSource in userSources)
-        {
-            var user = await GetOrCreateUserAsync(userSource, cancellationToken);
-            userParts.Add(user.User);
-        }
-
-        return userParts.ToArray();
-    }
-
-    public async Task<GetOrCreateUserResult> GetOrCreateUserAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        // Held until the method returns, across the awaited overload. Different internal ids do
-        // not block each other, while repeated logins with the same id wait and run one at a time.
-        using var _ = await _getOrCreateUserLock.WaitAsync(userSource.InternalId);
-
-        if (_multitenancySettings.MultipleTenantsEnabled)
-        {
-            // With a shared tenant configured, the call runs under a system user context and goes
-            // to the overload that takes the tenant name.
-            if (_multitenancySettings.SharedTenantName is not null)
-            {
-                var systemUserContextScope = _userContextScopeFactory.Create(OperatingUserContext.CreateSystem(
-                                                                                       UserContextSource.GetOrCreateUserMultitenantMultipleTenantsEnabled));
-                // The scope is disposed when the branch returns, so the system context covers only
-                // the awaited call.
-                await using var _2 = systemUserContextScope.ConfigureAwait(false);
-
-                return await GetOrCreateUserAsync(_multitenancySettings.SharedTenantName, userSource, null, null, cancellationToken);
-            }
-            else
-            {
-                var systemUserContextScope = _userContextScopeFactory.Create(OperatingUserContext.CreateSystem(
-                                                                                       UserContextSource.GetOrCreateUserMultitenant));
-                await using var _2 = systemUserContextScope.ConfigureAwait(false);
-                // Without a shared tenant, every user visible under the system context is loaded
-                // and passed to the overload that takes a user list.
-                var tenantUsers = await _userDatabase.GetAllAsync();
-                return await GetOrCreateUserAsync(tenantUsers, null, userSource, null, null, cancellationToken);
-            }
-        }
-        else
-        {
-            // Single-tenant logins go straight to the overload without creating a system context
-            // scope.
-            return await GetOrCreateUserAsync(userSource, null, null, cancellationToken);
-        }
-    }
-
-    public async Task<ServerUser> GetAsync(IUserSource userSource, CancellationToken cancellationToken)
-    {
-        // Lookup by internal id. The two tenancy modes use different database overloads; the
-        // single-tenant one takes an array, and FirstOrDefault yields the first match or null.
-        var user = _multitenancySettings.MultipleTenantsEnabled
-            ? await _userDatabase.GetByInternalIdAsync(userSource.InternalId, true)
-            : (await _userDatabase.GetByInternalIdAsync([userSource.InternalId])).FirstOrDefault();
-
-        if (user is not null)
-        {
-            // A deleted user is rejected with IdentityDeletedException rather than returned.
-            if (user.IsDeleted)
-            {
-                throw new IdentityDeletedException();
-            }
-
-            return user;
-        }
-
-        // Reached only when no stored user matched, and this method always throws from here.
-        var error = _multitenancySettings.MultipleTenantsEnabled ? OnNotMatchingUserSettings.ReportTenantAccessError : OnNotMatchingUserSettings.Report;
-
-        var result = await GetOrCreateUserAsync(userSource, null, null, cancellationToken);
-        // The role returned by the get-or-create overload may choose which setting is reported.
-        // When it has none, the default picked from the tenancy mode is used, so in multi-tenant
-        // mode the exception carries ReportTenantAccessError.
-        var errorIfMatching = result.OperationalStateRole.OnNotMatchingUserSettings ?? error;
-        throw new NotMatchingUserException(userSource.NewFingerprint(), errorIfMatching);
-    }
-
-    public async Task<ServerUser> CreateUserAsync(IUserSource cyveTorUser, CancellationToken cancellationToken)
-    {
-        using var connection = _userDatabase.OpenConnection();
-        await using var transaction = await connection.BeginImmediateTransactionAsync(cancellationToken);
-
-        // The user row and its default server role are written in the same transaction.
-        var user = await _userDatabase.CreateAsync(Guid.NewGuid(), cyveTorUser.NewFingerprint());
-
-        await _serverRoleDatabase.AssignDefaultServerRoleIfPossible(Guid.NewGuid(), user.Id);
-
-        transaction.Commit();
-
-        // Runs after the commit, so MakeAdminAsync sees the committed user. Only the user whose
-        // internal id equals the configured owner id is promoted, and nothing happens when no
-        // owner id is set.
-        if (_multitenancySettings.OwnerUserInternalId.HasValue && user.InternalId == _multitenancySettings.OwnerUserInternalId.Value)
-        {
-            await MakeAdminAsync(user.Id, cancellationToken);
-        }
-
-        return user;
-    }
-
-    public async Task<ServerUser> UnlockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        using var connection = _userDatabase.OpenConnection();
-        await using var transaction = await connection.BeginImmediateTransactionAsync(cancellationToken);
-
-        var userFromDb = _multitenancySettings.MultipleTenantsEnabled
-            ? await _userDatabase.GetByInternalIdAsync(user.InternalId, true)
-            : (await _userDatabase.GetByInternalIdAsync([user.InternalId])).FirstOrDefault();
-
-        // No write when the user is absent or already unlocked: the lookup result is returned as
-        // is and Commit is skipped.
-        if (userFromDb is null || userFromDb.IsUnlocked)
-        {
-            return userFromDb!;
-        }
-
-        // Only the lock flag changes, and the same copy is both stored and returned.
-        var updatedUser = userFromDb.WithLock(false);
-
-        await _userDatabase.UpdateAsync(Guid.NewGuid(), updatedUser);
-
-        transaction.Commit();
-
-        return updatedUser;
-    }
-
-    public async Task<ServerUser> LockUserAsync(IUserSource user, CancellationToken cancellationToken)
-    {
-        using var connection = _userDatabase.OpenConnection();
-        await using var transaction = await connection.BeginImmediateTransactionAsync(cancellationToken);
-
-        var userFromDb = _multitenancySettings.MultipleTenantsEnabled
-            ? await _userDatabase.GetByInternalIdAsync(user.InternalId, true)
-            : (await _userDatabase.GetByInternalIdAsync([user.InternalId])).FirstOrDefault();
-
-        // Mirrors UnlockUserAsync: a user already locked out is returned without a write, so
-        // repeated lock calls leave the record untouched.
-        if (userFromDb is null || userFromDb.IsLockedOut)
-        {
-            return userFromDb!;
-        }
-
-        // WithLock(true) builds the locked copy that is written and returned, and only this path
-        // reaches Commit.
-        var updatedUser = userFromDb.WithLock(true);
-
-        await _userDatabase.UpdateAsync(Guid.NewGuid(), updatedUser);
-
-        transaction.Commit();
-
-        return updatedUser;
     }
 }

@@ -1,0 +1,6 @@
+/*
+ * The leave types store, a collaborator of UserService. Nothing in the server calls a member of it.
+ */
+namespace Oblatix.CyveTor.Server.LeaveOfAbsence;
+
+public class LeaveTypeDatabase;

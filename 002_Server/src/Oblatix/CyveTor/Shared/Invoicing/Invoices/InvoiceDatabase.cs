@@ -1,0 +1,6 @@
+/*
+ * The invoices store, a collaborator of UserService. Nothing in the server calls a member of it.
+ */
+namespace Oblatix.CyveTor.Shared.Invoicing.Invoices;
+
+public class InvoiceDatabase;

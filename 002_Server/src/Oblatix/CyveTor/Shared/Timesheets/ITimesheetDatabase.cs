@@ -1,0 +1,6 @@
+/*
+ * The timesheets store, a collaborator of UserService.
+ */
+namespace Oblatix.CyveTor.Shared.Timesheets;
+
+public interface ITimesheetDatabase;

@@ -1,0 +1,6 @@
+/*
+ * The timesheets store, a collaborator of UserService. Nothing in the server calls a member of it.
+ */
+namespace Oblatix.CyveTor.Shared.Timesheets;
+
+public class TimesheetDatabase : ITimesheetDatabase;
