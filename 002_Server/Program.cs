@@ -63,6 +63,9 @@ containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 // MCP tools
 
 // Team workplace report
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Timelines.Filtering.TimelineFilterFactory>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Workplaces.DayWorkplaceSummaryReader>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports.TeamWorkplaceReportReader>().SingleInstance();
 
 // ConnectWise plug-in
 
