@@ -59,6 +59,10 @@ containerBuilder.RegisterType<MultiMethodCredentialsStartupService>().As<IStartu
 containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 
 // My timelines
+containerBuilder.RegisterModule<Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines.MyTimelinesModule>();
+containerBuilder.RegisterType<TagTimelineReader>().As<Oblatix.CyveTor.Shared.Tagging.ITagTimelineReader>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Tagging.TagImportService>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timelines.Locking.TimelineLockService>().SingleInstance();
 
 // MCP tools
 
