@@ -56,7 +56,6 @@ containerBuilder.RegisterType<MultiMethodCredentialsStartupService>().As<IStartu
 // Users and sign-in
 
 // Licence and setup
-containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 
 // My timelines
 

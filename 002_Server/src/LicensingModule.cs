@@ -9,5 +9,7 @@ internal class LicensingModule : Autofac.Module
   {
     builder.RegisterType<FileLicenseProvider>().SingleInstance();
     builder.RegisterType<LicenseValidationService>().As<ILicenseDetailsFactory>().SingleInstance();
+    builder.RegisterType<LicenseProvider2>().SingleInstance();
+    builder.RegisterType<LicenseWriter>().SingleInstance();
   }
 }

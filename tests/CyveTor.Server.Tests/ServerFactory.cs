@@ -1,4 +1,5 @@
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
 using Autofac;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -23,6 +24,24 @@ public class ServerFactory : WebApplicationFactory<Program>
     /// The program's own container, through which the jobs are resolved as the program joins them.
     /// </summary>
     public ILifetimeScope Container => Services.GetRequiredService<ILifetimeScope>();
+
+    /// <summary>
+    /// TripleDesCipher holds one key for the whole process, so every server of the test run keeps the
+    /// same key file; servers started side by side would otherwise replace each other's key.
+    /// </summary>
+    private static readonly string[] SharedTripleDesKey = MakeTripleDesKey();
+
+    private static string[] MakeTripleDesKey()
+    {
+        using var tripleDes = TripleDES.Create();
+        return [Convert.ToBase64String(tripleDes.Key), Convert.ToBase64String(tripleDes.IV)];
+    }
+
+    public ServerFactory()
+    {
+        Directory.CreateDirectory(DataFolder);
+        File.WriteAllLines(Path.Combine(DataFolder, "tripledes.key"), SharedTripleDesKey);
+    }
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {

@@ -67,7 +67,7 @@ public class LicenseController : Controller
         {
             // Name and key are trimmed first, so surrounding whitespace does not change the
             // result. A null restriction means the key was not accepted.
-            var restrictions = _licenseDataProvider.GetLicenseRestriction(licenseName?.Trim(), licenseKey?.Trim());
+            var restrictions = _licenseDataProvider.ValidateLicense(licenseName?.Trim(), licenseKey?.Trim());
             if (restrictions is not null)
                 return restrictions.IsEnabled ? LicenseCheckResult.Expired : new LicenseCheckResult(null, restrictions.ExpiryDate?.ToDateTime(TimeOnly.MinValue), restrictions.MaxCount);
             else
