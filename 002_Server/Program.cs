@@ -61,6 +61,10 @@ containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 // My timelines
 
 // MCP tools
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Mediators.McpMediator>().As<Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpMediator>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Tools.UserFilters.McpUserIdResolver>().SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<,>)).SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<>)).SingleInstance();
 
 // Team workplace report
 
@@ -85,6 +89,12 @@ builder.Services.AddCyveTorDataProtection(container);
 builder.Services.AddHostedService<StartupServicesRunner>();
 
 // Host services of the parts
+builder.Services.AddMcpServer().WithHttpTransport()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags.GetAutoTagsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs.GetAutoTagsDocsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings.ExportAutoTagSettingsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag.DeleteAutoTagServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities.GetCombinedActivitiesServerMcpTool>();
 
 
 var app = builder.Build();
@@ -95,6 +105,7 @@ app.UseAuthorization();
 app.MapControllers();
 
 // Endpoints of the parts
+app.MapMcp("/mcp").RequireAuthorization();
 
 
 app.Run();

@@ -1,6 +1,6 @@
 /*
  * Exposes a user's auto tags as Model Context Protocol tools: listing them, fetching their format
- * documentation and exporting all their settings, plus the request shape for deleting one. Every
+ * documentation, exporting all their settings and deleting one. Every
  * tool follows the same path. The SDK binds the client's arguments into a server request record,
  * which builds the matching shared mediator request. IMcpMediator.SendAsync handles that request,
  * and a static factory copies the mediator response into a server response record that is returned
@@ -193,5 +193,27 @@ namespace Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag
         /// Only builds the mediator request, passing the id through unchanged.
         /// </summary>
         public DeleteAutoTagForMcpRequest CreateMediatorRequest() => new DeleteAutoTagForMcpRequest(AutoTagId);
+    }
+}
+
+namespace Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag
+{
+    [McpServerToolType]
+    public class DeleteAutoTagServerMcpTool
+    {
+        private readonly IMcpMediator _mcpMediator;
+        public DeleteAutoTagServerMcpTool(IMcpMediator mcpMediator)
+        {
+            _mcpMediator = mcpMediator;
+        }
+
+        [McpServerTool(Title = "Delete auto tag", ReadOnly = false, Destructive = true, OpenWorld = false)]
+        [Description("Deletes one of the user's auto tags by its id and saves the user's auto tag settings. An unknown id answers as an error. Use the get auto tags tool to find the id.")]
+        public async Task DeleteAutoTag(DeleteAutoTagServerMcpRequest request, CancellationToken cancellationToken = default)
+        {
+            var mediatorRequest = request.CreateMediatorRequest();
+
+            await _mcpMediator.SendAsync(mediatorRequest, cancellationToken);
+        }
     }
 }
