@@ -64,6 +64,10 @@ containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Tagging.TagImportService>()
 containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timelines.Locking.TimelineLockService>().SingleInstance();
 
 // MCP tools
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Mediators.McpMediator>().As<Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpMediator>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Tools.UserFilters.McpUserIdResolver>().SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<,>)).SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<>)).SingleInstance();
 
 // Team workplace report
 containerBuilder.RegisterType<Oblatix.CyveTor.Server.Timelines.Filtering.TimelineFilterFactory>().SingleInstance();
@@ -91,6 +95,12 @@ builder.Services.AddCyveTorDataProtection(container);
 builder.Services.AddHostedService<StartupServicesRunner>();
 
 // Host services of the parts
+builder.Services.AddMcpServer().WithHttpTransport()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags.GetAutoTagsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs.GetAutoTagsDocsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings.ExportAutoTagSettingsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag.DeleteAutoTagServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities.GetCombinedActivitiesServerMcpTool>();
 
 
 var app = builder.Build();
@@ -101,6 +111,7 @@ app.UseAuthorization();
 app.MapControllers();
 
 // Endpoints of the parts
+app.MapMcp("/mcp").RequireAuthorization();
 
 
 app.Run();
