@@ -65,6 +65,21 @@ containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 // Team workplace report
 
 // ConnectWise plug-in
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabaseWithCachingFactory>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabasesStartupService>().As<IStartupService>();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataAccessApi>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataProvider>().As<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.IDataProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Settings.TripleDesE>().As<CyveTor.Server.Plugins.ConnectWisePSA.Settings.IE>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.ConnectWiseTagCombinationStore>().As<Oblatix.CyveTor.Plugins.TagCombinationsStore.ITagCombinationStore>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.TagCombinationsCache>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.TagDaySummaries.TagDaySummaryReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
+    .As<Oblatix.CyveTor.Shared.DocumentDb.IDocumentDatabase>().As<Oblatix.CyveTor.Server.Plugins.ITenantDataDeleter>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseOwnTimeEntriesReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update.ConnectWiseUpdater>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.SyncReports.SyncReportService>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncService>().SingleInstance();
 
 var container = containerBuilder.Build();
 
@@ -85,6 +100,7 @@ builder.Services.AddCyveTorDataProtection(container);
 builder.Services.AddHostedService<StartupServicesRunner>();
 
 // Host services of the parts
+builder.Services.AddHostedService<CyveTor.Server.Plugins.ConnectWisePSA.Sync.ConnectWiseSyncHostedService>();
 
 
 var app = builder.Build();

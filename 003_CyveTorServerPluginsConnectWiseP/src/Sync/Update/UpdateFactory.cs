@@ -56,18 +56,19 @@ public static class UpdateFactory
     }
 
     /// <summary>
-    /// Builds the remote key to match the local one: the member identifier, the TimeStart date, and
-    /// Billable only for that exact option.
+    /// Builds the remote key to match the local one: the member identifier, the TimeStart date,
+    /// Billable only for that exact option, and the notes without the marker that creates add.
     /// </summary>
     private static TimeEntryKey CreateKey(Connectwise.Model.TimeEntry localTimeEntry)
     {
+        var notes = localTimeEntry.Notes?.EndsWith(CyveTorMarker.Value) == true ? localTimeEntry.Notes[..^CyveTorMarker.Value.Length] : localTimeEntry.Notes;
         return new TimeEntryKey(
             localTimeEntry.Member.Identifier,
             localTimeEntry.ChargeToId,
             localTimeEntry.ChargeToType,
             DateOnly.FromDateTime(localTimeEntry.TimeStart),
             localTimeEntry.BillableOption.GetValueOrDefault() == Connectwise.Model.TimeEntry.BillableOptionEnum.Billable,
-            string.IsNullOrEmpty(localTimeEntry.Notes) ? null : localTimeEntry.Notes
+            string.IsNullOrEmpty(notes) ? null : notes
         );
     }
 

@@ -16,11 +16,13 @@ public class ServerDbContext(DbContextOptions<ServerDbContext> options) : DbCont
     public DbSet<Timeline> Timelines => Set<Timeline>();
     public DbSet<TimelineActivity> TimelineActivities => Set<TimelineActivity>();
     public DbSet<Setting> Settings => Set<Setting>();
+    public DbSet<Document> Documents => Set<Document>();
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
         modelBuilder.Entity<UserTeam>().HasKey(x => new { x.UserId, x.TeamId });
         modelBuilder.Entity<Setting>().HasKey(x => new { x.Scope, x.Key });
         modelBuilder.Entity<Timeline>().HasIndex(x => x.Key).IsUnique();
+        modelBuilder.Entity<Document>().HasKey(x => new { x.DocumentType, x.Id });
     }
 }

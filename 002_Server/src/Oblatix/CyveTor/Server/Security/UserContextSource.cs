@@ -6,5 +6,6 @@ namespace Oblatix.CyveTor.Server.Security;
 public enum UserContextSource
 {
     Request,
-    Startup
+    Startup,
+    Scheduled
 }

@@ -1,0 +1,6 @@
+/*
+ * The tag combinations that a plug-in keeps: one per tag.
+ */
+namespace Oblatix.CyveTor.Server.Plugins.TagCombinationsStore.Models;
+
+public record StoredTagCombinations(StoredTagCombination[] TagCombinations);
