@@ -75,6 +75,21 @@ containerBuilder.RegisterType<Oblatix.CyveTor.Server.Workplaces.DayWorkplaceSumm
 containerBuilder.RegisterType<Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports.TeamWorkplaceReportReader>().SingleInstance();
 
 // ConnectWise plug-in
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabaseWithCachingFactory>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabasesStartupService>().As<IStartupService>();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataAccessApi>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataProvider>().As<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.IDataProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Settings.TripleDesE>().As<CyveTor.Server.Plugins.ConnectWisePSA.Settings.IE>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.ConnectWiseTagCombinationStore>().As<Oblatix.CyveTor.Plugins.TagCombinationsStore.ITagCombinationStore>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.TagCombinationsCache>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.TagDaySummaries.TagDaySummaryReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
+    .As<Oblatix.CyveTor.Shared.DocumentDb.IDocumentDatabase>().As<Oblatix.CyveTor.Server.Plugins.ITenantDataDeleter>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseOwnTimeEntriesReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update.ConnectWiseUpdater>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.SyncReports.SyncReportService>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncService>().SingleInstance();
 
 var container = containerBuilder.Build();
 
@@ -101,6 +116,7 @@ builder.Services.AddMcpServer().WithHttpTransport()
     .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings.ExportAutoTagSettingsServerMcpTool>()
     .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag.DeleteAutoTagServerMcpTool>()
     .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities.GetCombinedActivitiesServerMcpTool>();
+builder.Services.AddHostedService<CyveTor.Server.Plugins.ConnectWisePSA.Sync.ConnectWiseSyncHostedService>();
 
 
 var app = builder.Build();
