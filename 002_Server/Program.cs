@@ -77,15 +77,40 @@ containerBuilder.RegisterTypes(
 containerBuilder.RegisterBuildCallback(scope => Oblatix.CyveTor.Shared.Logging.ApplicationLog.Logger = scope.Resolve<ILoggerFactory>().CreateLogger("CyveTor"));
 
 // Licence and setup
-containerBuilder.RegisterType<LicenseProvider2>().SingleInstance();
 
 // My timelines
+containerBuilder.RegisterModule<Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines.MyTimelinesModule>();
+containerBuilder.RegisterType<TagTimelineReader>().As<Oblatix.CyveTor.Shared.Tagging.ITagTimelineReader>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Tagging.TagImportService>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timelines.Locking.TimelineLockService>().SingleInstance();
 
 // MCP tools
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Mediators.McpMediator>().As<Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpMediator>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Tools.UserFilters.McpUserIdResolver>().SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<,>)).SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<>)).SingleInstance();
 
 // Team workplace report
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Timelines.Filtering.TimelineFilterFactory>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Workplaces.DayWorkplaceSummaryReader>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports.TeamWorkplaceReportReader>().SingleInstance();
 
 // ConnectWise plug-in
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabaseWithCachingFactory>().SingleInstance();
+containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabasesStartupService>().As<IStartupService>();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataAccessApi>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataProvider>().As<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.IDataProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Settings.TripleDesE>().As<CyveTor.Server.Plugins.ConnectWisePSA.Settings.IE>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.ConnectWiseTagCombinationStore>().As<Oblatix.CyveTor.Plugins.TagCombinationsStore.ITagCombinationStore>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.TagCombinationsCache>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.TagDaySummaries.TagDaySummaryReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
+    .As<Oblatix.CyveTor.Shared.DocumentDb.IDocumentDatabase>().As<Oblatix.CyveTor.Server.Plugins.ITenantDataDeleter>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseOwnTimeEntriesReader>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update.ConnectWiseUpdater>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.SyncReports.SyncReportService>().SingleInstance();
+containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncService>().SingleInstance();
 
 var container = containerBuilder.Build();
 
@@ -107,6 +132,13 @@ builder.Services.AddHostedService<StartupServicesRunner>();
 
 // Host services of the parts
 builder.Services.Configure<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgOptions>(o => o.TokenPath = builder.Configuration["TokenPath"] ?? "/token");
+builder.Services.AddMcpServer().WithHttpTransport()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags.GetAutoTagsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs.GetAutoTagsDocsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings.ExportAutoTagSettingsServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag.DeleteAutoTagServerMcpTool>()
+    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities.GetCombinedActivitiesServerMcpTool>();
+builder.Services.AddHostedService<CyveTor.Server.Plugins.ConnectWisePSA.Sync.ConnectWiseSyncHostedService>();
 
 
 var app = builder.Build();
@@ -119,6 +151,7 @@ app.UseAuthorization();
 app.MapControllers();
 
 // Endpoints of the parts
+app.MapMcp("/mcp").RequireAuthorization();
 
 
 app.Run();

@@ -7,10 +7,13 @@ using Microsoft.AspNetCore.Mvc.Testing;
 namespace CyveTor.Server.Tests;
 
 /// <summary>
-/// The real program, started in-process on a fresh data folder of its own.
+/// The real program, started in-process on a fresh data folder of its own. TripleDesCipher's key is
+/// process-wide, so every server of the test run gets the same key file.
 /// </summary>
 public class ServerFactory : WebApplicationFactory<Program>
 {
+    private static readonly string[] KeyFile = CreateKeyFile();
+
     public string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "cyvetor-tests", Guid.NewGuid().ToString("N"));
 
     public Dictionary<string, string> Settings { get; } = new()
@@ -25,11 +28,7 @@ public class ServerFactory : WebApplicationFactory<Program>
     /// </summary>
     public ILifetimeScope Container => Services.GetRequiredService<ILifetimeScope>();
 
-    // TripleDesCipher holds one key for the whole process, so every server of a test run is given
-    // the same key file; servers started side by side then read each other's secrets right.
-    private static readonly string[] KeyFileLines = MakeKeyFileLines();
-
-    private static string[] MakeKeyFileLines()
+    private static string[] CreateKeyFile()
     {
         using var tripleDes = TripleDES.Create();
         return [Convert.ToBase64String(tripleDes.Key), Convert.ToBase64String(tripleDes.IV)];
@@ -38,7 +37,7 @@ public class ServerFactory : WebApplicationFactory<Program>
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
         Directory.CreateDirectory(DataFolder);
-        File.WriteAllLines(Path.Combine(DataFolder, "tripledes.key"), KeyFileLines);
+        File.WriteAllLines(Path.Combine(DataFolder, "tripledes.key"), KeyFile);
         builder.UseSetting("DataFolder", DataFolder);
         foreach (var (key, value) in Settings)
         {

@@ -29,6 +29,7 @@ public class ServerDbContext(DbContextOptions<ServerDbContext> options) : DbCont
     public DbSet<CustomWorkTimeSetting> CustomWorkTimeSettings => Set<CustomWorkTimeSetting>();
     public DbSet<FixedLargeContext> FixedLargeContexts => Set<FixedLargeContext>();
     public DbSet<ServerSettingPatch> ServerSettingPatches => Set<ServerSettingPatch>();
+    public DbSet<Document> Documents => Set<Document>();
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
@@ -40,5 +41,6 @@ public class ServerDbContext(DbContextOptions<ServerDbContext> options) : DbCont
             new ValueComparer<IReadOnlyList<UserAuthMethod>?>(
                 (a, b) => JsonConvert.SerializeObject(a) == JsonConvert.SerializeObject(b), v => JsonConvert.SerializeObject(v).GetHashCode(), v => v));
         modelBuilder.Entity<CustomWorkTimeSetting>().Navigation(x => x.FixedLargeContext).AutoInclude();
+        modelBuilder.Entity<Document>().HasKey(x => new { x.DocumentType, x.Id });
     }
 }

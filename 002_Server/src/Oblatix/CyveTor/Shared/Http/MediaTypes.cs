@@ -1,5 +1,5 @@
 /*
- * Media types that the server answers in.
+ * Media type names that the server writes in Content-Type headers.
  */
 namespace Oblatix.CyveTor.Shared.Http;
 
