@@ -1,9 +1,6 @@
 using System.Net;
 using System.Text;
 using Autofac;
-using Microsoft.AspNetCore.Authentication;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Identity;
 using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Security;
@@ -13,29 +10,7 @@ using Oblatix.CyveTor.Shared.Users;
 
 namespace CyveTor.Server.Tests.SignIn;
 
-/// <summary>
-/// The started program, with a last step that challenges every request no endpoint took, as an
-/// endpoint that needs a signed-in user does.
-/// </summary>
-public class ChallengingServerFactory : ServerFactory
-{
-    protected override void ConfigureWebHost(IWebHostBuilder builder)
-    {
-        base.ConfigureWebHost(builder);
-        builder.ConfigureServices(services => services.AddTransient<IStartupFilter, ChallengeLast>());
-    }
-
-    private class ChallengeLast : IStartupFilter
-    {
-        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
-        {
-            next(app);
-            app.Run(context => context.ChallengeAsync());
-        };
-    }
-}
-
-public class SignInTests(ChallengingServerFactory server) : IClassFixture<ChallengingServerFactory>
+public class SignInTests(ServerFactory server) : IClassFixture<ServerFactory>
 {
     private static StringContent Form(string form) => new(form, Encoding.UTF8, "application/x-www-form-urlencoded");
 
@@ -91,7 +66,7 @@ public class SignInTests(ChallengingServerFactory server) : IClassFixture<Challe
     [Fact]
     public async Task UnauthorizedAnswerLinksTheTokenPath()
     {
-        var request = new HttpRequestMessage(HttpMethod.Get, "/private");
+        var request = new HttpRequestMessage(HttpMethod.Get, "/ui-api/license");
         request.Headers.Accept.ParseAdd("text/json");
 
         var response = await server.CreateClient().SendAsync(request);
