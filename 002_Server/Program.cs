@@ -1,25 +1,70 @@
 /*
  * The start: builds the program's Autofac container (the parts of the server and their data),
- * then the ASP.NET Core host as a child scope of it (MVC with Newtonsoft JSON, bearer sign-in,
- * data protection, the startup services), makes the database and serves.
+ * makes the database, then builds the ASP.NET Core host as a child scope of the container (MVC
+ * with Newtonsoft JSON, sign-in, data protection, the MCP endpoint, the startup services and the
+ * scheduled ConnectWise sync) and serves.
  */
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
+using CyveTor.Server.Plugins.ConnectWisePSA.DataAccess;
+using CyveTor.Server.Plugins.ConnectWisePSA.Settings;
+using CyveTor.Server.Plugins.ConnectWisePSA.Sync;
+using CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries;
+using CyveTor.Server.Plugins.ConnectWisePSA.Sync.TagDaySummaries;
+using CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update;
+using CyveTor.Server.Plugins.ConnectWisePSA.SyncReports;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;
+using Oblatix.CyveTor.Plugins.TagCombinationsStore;
+using Oblatix.CyveTor.Server.Ai.Tagging.Logging;
 using Oblatix.CyveTor.Server.Authentication;
+using Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg;
 using Oblatix.CyveTor.Server.Authentication.MultiMethod;
+using Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiTokens;
+using Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiUsages;
+using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.Cryptography;
 using Oblatix.CyveTor.Server.Data;
 using Oblatix.CyveTor.Server.ExceptionHandling;
+using Oblatix.CyveTor.Server.LeaveOfAbsence;
+using Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves;
+using Oblatix.CyveTor.Server.Links;
+using Oblatix.CyveTor.Server.Mcp.Mediators;
+using Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities;
+using Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag;
+using Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings;
+using Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags;
+using Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs;
+using Oblatix.CyveTor.Server.Mcp.Tools.UserFilters;
+using Oblatix.CyveTor.Server.Notifications;
+using Oblatix.CyveTor.Server.Plugins;
+using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
+using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports;
+using Oblatix.CyveTor.Server.Screenshots;
 using Oblatix.CyveTor.Server.Security;
+using Oblatix.CyveTor.Server.Security.ServerRoles;
+using Oblatix.CyveTor.Server.SharedReports;
 using Oblatix.CyveTor.Server.StartupServices;
 using Oblatix.CyveTor.Server.Timelines;
+using Oblatix.CyveTor.Server.Timelines.Filtering;
 using Oblatix.CyveTor.Server.Users;
+using Oblatix.CyveTor.Server.Workplaces;
+using Oblatix.CyveTor.Shared.Ai.Chat;
 using Oblatix.CyveTor.Shared.AppSettings;
+using Oblatix.CyveTor.Shared.DocumentDb;
+using Oblatix.CyveTor.Shared.Invoicing;
+using Oblatix.CyveTor.Shared.Invoicing.Invoices;
+using Oblatix.CyveTor.Shared.Logging;
+using Oblatix.CyveTor.Shared.Mcp.Mediators;
 using Oblatix.CyveTor.Shared.Multitenancy;
+using Oblatix.CyveTor.Shared.Plugins;
+using Oblatix.CyveTor.Shared.Runtime;
 using Oblatix.CyveTor.Shared.StartupServices;
+using Oblatix.CyveTor.Shared.Tagging;
+using Oblatix.CyveTor.Shared.Teams;
+using Oblatix.CyveTor.Shared.Timelines.Locking;
+using Oblatix.CyveTor.Shared.Timesheets;
 using Oblatix.CyveTor.Shared.Users;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -37,6 +82,7 @@ programServices.AddSingleton(TimeProvider.System);
 var containerBuilder = new ContainerBuilder();
 containerBuilder.Populate(programServices);
 containerBuilder.RegisterModule<LicensingModule>();
+containerBuilder.RegisterModule<MyTimelinesModule>();
 
 // Server core
 containerBuilder.RegisterType<GlobalAppSettings>().SingleInstance();
@@ -60,57 +106,54 @@ containerBuilder.RegisterType<PasswordHasher>().SingleInstance();
 containerBuilder.RegisterType<PasswordRehasher>().SingleInstance();
 containerBuilder.RegisterType<TokenGenerator>().SingleInstance();
 containerBuilder.RegisterType<WindowsUserFinder>().As<IWindowsUserFinder>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Links.Uris>().As<Oblatix.CyveTor.Server.Links.IUris>();
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Plugins.PluginServiceProvider>().As<Oblatix.CyveTor.Shared.Plugins.IPluginServiceProvider>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timesheets.TimesheetDatabase>().As<Oblatix.CyveTor.Shared.Timesheets.ITimesheetDatabase>().SingleInstance();
+containerBuilder.RegisterType<Uris>().As<IUris>();
+containerBuilder.RegisterType<PluginServiceProvider>().As<IPluginServiceProvider>().SingleInstance();
+containerBuilder.RegisterType<TimesheetDatabase>().As<ITimesheetDatabase>().SingleInstance();
 containerBuilder.RegisterTypes(
-    typeof(Oblatix.CyveTor.Server.Security.ServerRoles.ServerRoleDatabase), typeof(Oblatix.CyveTor.Shared.Teams.TeamDatabase),
-    typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveService), typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.LeaveTypeDatabase),
-    typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves.AnnualLeaveDatabase), typeof(Oblatix.CyveTor.Server.LeaveOfAbsence.AllowedLeaves.AssignmentUpdaterFactory),
-    typeof(Oblatix.CyveTor.Server.Screenshots.ScreenshotsDiagnosticsService), typeof(Oblatix.CyveTor.Server.Notifications.NotificationService),
-    typeof(Oblatix.CyveTor.Server.Plugins.TagCombinationsStore.TagCombinationListDatabase), typeof(Oblatix.CyveTor.Shared.Invoicing.Invoices.InvoiceDatabase),
-    typeof(Oblatix.CyveTor.Shared.Invoicing.InvoicingClientDatabase), typeof(Oblatix.CyveTor.Server.SharedReports.SharedReportsDatabase),
-    typeof(Oblatix.CyveTor.Shared.Runtime.RuntimeContext), typeof(Oblatix.CyveTor.Shared.Ai.Chat.ChatRunRegistry),
-    typeof(Oblatix.CyveTor.Server.Ai.Tagging.Logging.AiTagRunLogDatabase), typeof(AuthTokenDatabase), typeof(AuthAuthorizationDatabase),
-    typeof(Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiTokens.ApiTokenDatabase),
-    typeof(Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiUsages.ApiUsageDatabase), typeof(DirectoryAccountStateDatabase)).SingleInstance();
-containerBuilder.RegisterBuildCallback(scope => Oblatix.CyveTor.Shared.Logging.ApplicationLog.Logger = scope.Resolve<ILoggerFactory>().CreateLogger("CyveTor"));
-
-// Licence and setup
+    typeof(ServerRoleDatabase), typeof(TeamDatabase),
+    typeof(LeaveService), typeof(LeaveTypeDatabase),
+    typeof(AnnualLeaveDatabase), typeof(AssignmentUpdaterFactory),
+    typeof(ScreenshotsDiagnosticsService), typeof(NotificationService),
+    typeof(TagCombinationListDatabase), typeof(InvoiceDatabase),
+    typeof(InvoicingClientDatabase), typeof(SharedReportsDatabase),
+    typeof(RuntimeContext), typeof(ChatRunRegistry),
+    typeof(AiTagRunLogDatabase), typeof(AuthTokenDatabase), typeof(AuthAuthorizationDatabase),
+    typeof(ApiTokenDatabase),
+    typeof(ApiUsageDatabase), typeof(DirectoryAccountStateDatabase)).SingleInstance();
+containerBuilder.RegisterBuildCallback(scope => ApplicationLog.Logger = scope.Resolve<ILoggerFactory>().CreateLogger("CyveTor"));
 
 // My timelines
-containerBuilder.RegisterModule<Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines.MyTimelinesModule>();
-containerBuilder.RegisterType<TagTimelineReader>().As<Oblatix.CyveTor.Shared.Tagging.ITagTimelineReader>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Tagging.TagImportService>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.Timelines.Locking.TimelineLockService>().SingleInstance();
+containerBuilder.RegisterType<TagTimelineReader>().As<ITagTimelineReader>().SingleInstance();
+containerBuilder.RegisterType<TagImportService>().SingleInstance();
+containerBuilder.RegisterType<TimelineLockService>().SingleInstance();
 
 // MCP tools
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Mediators.McpMediator>().As<Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpMediator>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Mcp.Tools.UserFilters.McpUserIdResolver>().SingleInstance();
-containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<,>)).SingleInstance();
-containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(Oblatix.CyveTor.Shared.Mcp.Mediators.IMcpRequestHandler<>)).SingleInstance();
+containerBuilder.RegisterType<McpMediator>().As<IMcpMediator>().SingleInstance();
+containerBuilder.RegisterType<McpUserIdResolver>().SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IMcpRequestHandler<,>)).SingleInstance();
+containerBuilder.RegisterAssemblyTypes(typeof(Program).Assembly).AsClosedTypesOf(typeof(IMcpRequestHandler<>)).SingleInstance();
 
 // Team workplace report
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Timelines.Filtering.TimelineFilterFactory>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Workplaces.DayWorkplaceSummaryReader>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports.TeamWorkplaceReportReader>().SingleInstance();
+containerBuilder.RegisterType<TimelineFilterFactory>().SingleInstance();
+containerBuilder.RegisterType<DayWorkplaceSummaryReader>().SingleInstance();
+containerBuilder.RegisterType<TeamWorkplaceReportReader>().SingleInstance();
 
 // ConnectWise plug-in
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabaseWithCachingFactory>().SingleInstance();
-containerBuilder.RegisterType<Oblatix.CyveTor.Shared.DocumentDb.DocumentDatabasesStartupService>().As<IStartupService>();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataAccessApi>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.DataProvider>().As<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.IDataProvider>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Settings.TripleDesE>().As<CyveTor.Server.Plugins.ConnectWisePSA.Settings.IE>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.ConnectWiseTagCombinationStore>().As<Oblatix.CyveTor.Plugins.TagCombinationsStore.ITagCombinationStore>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.DataAccess.TagCombinationsCache>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.TagDaySummaries.TagDaySummaryReader>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
-    .As<Oblatix.CyveTor.Shared.DocumentDb.IDocumentDatabase>().As<Oblatix.CyveTor.Server.Plugins.ITenantDataDeleter>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncedTimeEntries.ConnectWiseOwnTimeEntriesReader>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update.ConnectWiseUpdater>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.SyncReports.SyncReportService>().SingleInstance();
-containerBuilder.RegisterType<CyveTor.Server.Plugins.ConnectWisePSA.Sync.SyncService>().SingleInstance();
+containerBuilder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstance();
+containerBuilder.RegisterType<DocumentDatabasesStartupService>().As<IStartupService>();
+containerBuilder.RegisterType<DataAccessApi>().SingleInstance();
+containerBuilder.RegisterType<DataProvider>().As<IDataProvider>().SingleInstance();
+containerBuilder.RegisterType<TripleDesE>().As<IE>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseTagCombinationStore>().As<ITagCombinationStore>().SingleInstance();
+containerBuilder.RegisterType<TagCombinationsCache>().SingleInstance();
+containerBuilder.RegisterType<TagDaySummaryReader>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
+    .As<IDocumentDatabase>().As<ITenantDataDeleter>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseOwnTimeEntriesReader>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseUpdater>().SingleInstance();
+containerBuilder.RegisterType<SyncReportService>().SingleInstance();
+containerBuilder.RegisterType<SyncService>().SingleInstance();
 
 var container = containerBuilder.Build();
 
@@ -130,29 +173,26 @@ builder.Services.AddSingleton<IAuthorizationHandler, MultiMethodScopeAuthorizati
 builder.Services.AddCyveTorDataProtection(container);
 builder.Services.AddHostedService<StartupServicesRunner>();
 
-// Host services of the parts
-builder.Services.Configure<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgOptions>(o => o.TokenPath = builder.Configuration["TokenPath"] ?? "/token");
+// Sign-in at the token path, the MCP tools and the scheduled ConnectWise sync
+builder.Services.Configure<RopcgOptions>(o => o.TokenPath = builder.Configuration["TokenPath"] ?? "/token");
 builder.Services.AddMcpServer().WithHttpTransport()
-    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags.GetAutoTagsServerMcpTool>()
-    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs.GetAutoTagsDocsServerMcpTool>()
-    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.ExportAutoTagSettings.ExportAutoTagSettingsServerMcpTool>()
-    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.DeleteAutoTag.DeleteAutoTagServerMcpTool>()
-    .WithTools<Oblatix.CyveTor.Server.Mcp.Tools.CombinedActivities.GetCombinedActivities.GetCombinedActivitiesServerMcpTool>();
-builder.Services.AddHostedService<CyveTor.Server.Plugins.ConnectWisePSA.Sync.ConnectWiseSyncHostedService>();
-
+    .WithTools<GetAutoTagsServerMcpTool>()
+    .WithTools<GetAutoTagsDocsServerMcpTool>()
+    .WithTools<ExportAutoTagSettingsServerMcpTool>()
+    .WithTools<DeleteAutoTagServerMcpTool>()
+    .WithTools<GetCombinedActivitiesServerMcpTool>();
+builder.Services.AddHostedService<ConnectWiseSyncHostedService>();
 
 var app = builder.Build();
-app.UseMiddleware<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgResponseMiddleware>();
-app.UseMiddleware<Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg.RopcgMiddleware>();
 
+// The token path and the 401 answer that points to it come before bearer sign-in.
+app.UseMiddleware<RopcgResponseMiddleware>();
+app.UseMiddleware<RopcgMiddleware>();
 app.UseAuthentication();
 app.UseMiddleware<UserContextMiddleware>();
 app.UseAuthorization();
 app.MapControllers();
-
-// Endpoints of the parts
 app.MapMcp("/mcp").RequireAuthorization();
-
 
 app.Run();
 
