@@ -1,3 +1,4 @@
+using System.Net;
 using Autofac;
 using Microsoft.AspNetCore.DataProtection;
 using Oblatix.CyveTor.Shared.AppSettings;
@@ -21,10 +22,11 @@ public class StartTests
     }
 
     [Fact]
-    public async Task OwnerAccountIsMadeAtStartAsAdmin()
+    public async Task StartMakesTheOwnerAdminAndRefusesCallsWithoutToken()
     {
         using var server = new ServerFactory();
         var owner = Assert.Single(await server.Container.Resolve<IUserDatabase>().GetAllUsersAsync());
         Assert.Equal(("owner", "owner@example.com", true, false), (owner.Username, owner.Email, owner.IsAdmin, owner.Archived));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await server.CreateClient(token: null).GetAsync("/ui-api/mytimelines")).StatusCode);
     }
 }
