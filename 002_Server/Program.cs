@@ -21,8 +21,6 @@ using Oblatix.CyveTor.Server.Ai.Tagging.Logging;
 using Oblatix.CyveTor.Server.Authentication;
 using Oblatix.CyveTor.Server.Authentication.CyveTor.Ropcg;
 using Oblatix.CyveTor.Server.Authentication.MultiMethod;
-using Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiTokens;
-using Oblatix.CyveTor.Server.Authentication.MultiMethod.ApiUsages;
 using Oblatix.CyveTor.Server.Controllers.WebSite.Admin.Settings.MyTimelines;
 using Oblatix.CyveTor.Server.Cryptography;
 using Oblatix.CyveTor.Server.Data;
@@ -38,7 +36,6 @@ using Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTags;
 using Oblatix.CyveTor.Server.Mcp.Tools.GetAutoTagsDocs;
 using Oblatix.CyveTor.Server.Mcp.Tools.UserFilters;
 using Oblatix.CyveTor.Server.Notifications;
-using Oblatix.CyveTor.Server.Plugins;
 using Oblatix.CyveTor.Server.Plugins.TagCombinationsStore;
 using Oblatix.CyveTor.Server.Reporting.ReportQueries.Work.TeamReports;
 using Oblatix.CyveTor.Server.Screenshots;
@@ -70,6 +67,7 @@ using Oblatix.CyveTor.Shared.Users;
 var builder = WebApplication.CreateBuilder(args);
 
 var dataFolder = Path.GetFullPath(builder.Configuration["DataFolder"] ?? "data");
+builder.Configuration["DataFolder"] = dataFolder;
 Directory.CreateDirectory(dataFolder);
 TripleDesKeyFile.Load(dataFolder);
 
@@ -117,9 +115,7 @@ containerBuilder.RegisterTypes(
     typeof(TagCombinationListDatabase), typeof(InvoiceDatabase),
     typeof(InvoicingClientDatabase), typeof(SharedReportsDatabase),
     typeof(RuntimeContext), typeof(ChatRunRegistry),
-    typeof(AiTagRunLogDatabase), typeof(AuthTokenDatabase), typeof(AuthAuthorizationDatabase),
-    typeof(ApiTokenDatabase),
-    typeof(ApiUsageDatabase), typeof(DirectoryAccountStateDatabase)).SingleInstance();
+    typeof(AiTagRunLogDatabase)).SingleInstance();
 containerBuilder.RegisterBuildCallback(scope => ApplicationLog.Logger = scope.Resolve<ILoggerFactory>().CreateLogger("CyveTor"));
 
 // My timelines
@@ -147,8 +143,7 @@ containerBuilder.RegisterType<TripleDesE>().As<IE>().SingleInstance();
 containerBuilder.RegisterType<ConnectWiseTagCombinationStore>().As<ITagCombinationStore>().SingleInstance();
 containerBuilder.RegisterType<TagCombinationsCache>().SingleInstance();
 containerBuilder.RegisterType<TagDaySummaryReader>().SingleInstance();
-containerBuilder.RegisterType<ConnectWiseSyncedTimeEntriesDatabase>().AsSelf()
-    .As<IDocumentDatabase>().As<ITenantDataDeleter>().SingleInstance();
+containerBuilder.RegisterType<ConnectWiseSyncedTimeEntriesDatabase>().AsSelf().As<IDocumentDatabase>().SingleInstance();
 containerBuilder.RegisterType<ConnectWiseSyncedTimeEntriesProvider>().SingleInstance();
 containerBuilder.RegisterType<ConnectWiseOwnTimeEntriesReader>().SingleInstance();
 containerBuilder.RegisterType<ConnectWiseUpdater>().SingleInstance();

@@ -53,5 +53,5 @@ internal class LicenseProvider2
     /// without a licence.
     /// </summary>
     public string GetAuthenticityToken()
-        => GetLicense() is { } license ? LicenseKeyHashGenerator.GenerateHash(license.License.ToKeyString()) : null;
+        => GetLicense()?.LicenseTrial.Label;
 }

@@ -1,6 +1,6 @@
 /*
  * Runs the ConnectWise sync for all users on an interval: it waits the minutes that the plug-in's
- * server-wide settings give (15 when unset), then runs as the system (so authorized as admin),
+ * server-wide settings give (15 when unset, at least 1), then runs as the system (so authorized as admin),
  * and again. A failed run is logged and the next one still comes.
  */
 using CyveTor.Server.Plugins.ConnectWisePSA.Settings;
@@ -25,7 +25,7 @@ public class ConnectWiseSyncHostedService(
         while (!stoppingToken.IsCancellationRequested)
         {
             var minutes = appSettings.GetSnapshotForGlobalScope().GetConnectWiseSettings()?.SyncIntervalMinutes ?? DefaultSyncIntervalMinutes;
-            await Task.Delay(TimeSpan.FromMinutes(minutes), timeProvider, stoppingToken).ConfigureAwait(false);
+            await Task.Delay(TimeSpan.FromMinutes(Math.Max(1, minutes)), timeProvider, stoppingToken).ConfigureAwait(false);
 
             using var _ = userContextScopeFactory.Create(OperatingUserContext.CreateSystem(UserContextSource.Scheduled));
             try

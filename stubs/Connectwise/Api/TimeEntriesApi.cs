@@ -1,6 +1,6 @@
 /*
  * Stand-in for the ConnectWise Manage SDK's time entry API, served from the in-memory store of the
- * configuration's base path: paged reads filtered by a condition string, read by id, create (a new
+ * configuration's base path: paged reads filtered by a condition string, create (a new
  * id when the entry has none), replace, set one field, delete. A missing id throws
  * KeyNotFoundException.
  */
@@ -17,9 +17,6 @@ public class TimeEntriesApi
 
     public Task<List<TimeEntry>> GetTimeEntriesAsync(string conditions = null, int? page = null, int? pageSize = null, CancellationToken cancellationToken = default)
         => Task.FromResult(_table.Query(conditions, page, pageSize));
-
-    public Task<TimeEntry> GetTimeEntryAsync(int id, CancellationToken cancellationToken = default)
-        => Task.FromResult(_table.Get(id));
 
     public Task<TimeEntry> PostTimeEntryAsync(TimeEntry timeEntry, CancellationToken cancellationToken = default)
         => Task.FromResult(_table.Add(timeEntry));

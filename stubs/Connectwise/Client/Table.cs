@@ -21,14 +21,6 @@ internal sealed class Table<T>
         }
     }
 
-    public T Get(int id)
-    {
-        lock (_rows)
-        {
-            return Find(id).ToObject<T>();
-        }
-    }
-
     /// <summary>
     /// Keeps the item's id when it has one, else gives it the next free id.
     /// </summary>

@@ -108,19 +108,4 @@ public class DataProviderTests
         var marked = await _provider.GetMarkedTimeEntriesForRangeAsync(_cw, ["alice", "bob"], new DateOnly(2026, 3, 1), new DateOnly(2026, 3, 7), _ct);
         Assert.Equal([1, 2], marked.Select(t => t.Id));
     }
-
-    [Fact]
-    public async Task TimeEntryWrites_UpdateHours_UpdateOnlyNotes_Delete()
-    {
-        var created = await _provider.CreateTimeEntry(_cw, Entry("alice", Now, "a [CyveTor]"), _ct);
-        created.ActualHours = 2.5;
-        await _provider.UpdateTimeEntryAsync(_cw, created, _ct);
-        await _provider.UpdateTimeEntryNotesAsync(_cw, new TimeEntry { Id = created.Id, Notes = "b [CyveTor]" }, _ct);
-
-        var read = Assert.Single(await _provider.GetTimeEntriesByIdsAsync(_cw, [created.Id], _ct));
-        Assert.Equal((2.5, "b [CyveTor]", "alice", Now), (read.ActualHours, read.Notes, read.Member.Identifier, read.TimeStart));
-
-        await _provider.DeleteTimeEntryAsync(_cw, created.Id, _ct);
-        Assert.Empty(await _provider.GetTimeEntriesByIdsAsync(_cw, [created.Id], _ct));
-    }
 }

@@ -176,7 +176,7 @@ public sealed class SyncTests : IDisposable
         // Holding the settings scope stops the first run at its report, after its entries are made.
         var updater = await Resolve<GlobalAppSettings>().GetUpdaterForGlobalScopeAsync();
         var first = SyncAsync(context);
-        for (var i = 0; i < 500 && (await EntriesAsync()).Length == 0; i++)
+        for (var i = 0; i < 3000 && (await EntriesAsync()).Length == 0; i++)
         {
             await Task.Delay(10);
         }

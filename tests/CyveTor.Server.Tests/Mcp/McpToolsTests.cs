@@ -54,8 +54,11 @@ public class McpToolsTests(McpToolsTests.Data data) : IClassFixture<McpToolsTest
     }
 
     [Fact]
-    public async Task ToolsListShowsTheFive()
+    public async Task ToolsListShowsTheFive_ToSignedInUsersOnly()
     {
+        var withoutToken = await data.Server.CreateClient(token: null).PostAsync("/mcp", new StringContent("{}", System.Text.Encoding.UTF8, "application/json"));
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, withoutToken.StatusCode);
+
         await using var client = await McpClient.CreateAsync(new HttpClientTransport(
             new HttpClientTransportOptions { Endpoint = new Uri("http://localhost/mcp"), TransportMode = HttpTransportMode.StreamableHttp },
             data.Server.CreateClient("u-token"), ownsHttpClient: true));

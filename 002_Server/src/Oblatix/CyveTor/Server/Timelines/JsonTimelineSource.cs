@@ -9,7 +9,7 @@ public static class JsonTimelineSource
 {
     public static Task DeleteDirectoryAsync(IConfiguration configuration, int userId)
     {
-        var directory = Path.Combine(Path.GetFullPath(configuration["DataFolder"] ?? "data"), "timelines", userId.ToString());
+        var directory = Path.Combine(configuration["DataFolder"]!, "timelines", userId.ToString());
         if (Directory.Exists(directory))
         {
             Directory.Delete(directory, true);

@@ -17,44 +17,27 @@ public class GlobalAppSettings(IDbContextFactory<ServerDbContext> dbContextFacto
 {
     private readonly IDbContextFactory<ServerDbContext> _dbContextFactory = dbContextFactory;
     private readonly AsyncLockWithKey _updateLock = new(true);
-    private readonly Dictionary<string, Snapshot> _lastSnapshots = new();
 
     private string CurrentScope => tenantAccessor.Tenant.UserId is { } tenantUserId
         ? SettingsScopes.Tenant(tenantUserId)
         : SettingsScopes.Global;
 
     /// <summary>
-    /// With cached, the last snapshot read of the scope is reused instead of reading the database.
+    /// A snapshot is always read from the database; cached snapshots are not kept, so the flag
+    /// changes nothing.
     /// </summary>
     public IGlobalAppSettingsSnapshot GetSnapshot(string? scope = null, bool cached = false)
     {
         scope ??= CurrentScope;
-        lock (_lastSnapshots)
-        {
-            if (cached && _lastSnapshots.TryGetValue(scope, out var last))
-            {
-                return last;
-            }
-        }
-
         using var db = _dbContextFactory.CreateDbContext();
-        var snapshot = new Snapshot(scope, db.Settings.AsNoTracking().Where(s => s.Scope == scope).ToDictionary(s => s.Key, s => s.Value));
-        lock (_lastSnapshots)
-        {
-            _lastSnapshots[scope] = snapshot;
-        }
-
-        return snapshot;
+        return new Snapshot(scope, db.Settings.AsNoTracking().Where(s => s.Scope == scope).ToDictionary(s => s.Key, s => s.Value));
     }
 
     /// <summary>
-    /// With a key, the snapshot holds only that key.
+    /// The server-wide scope, whatever scope is named.
     /// </summary>
-    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope(string? key = null, bool cached = false)
-    {
-        var snapshot = (Snapshot)GetSnapshot(SettingsScopes.Global, cached);
-        return key == null ? snapshot : new Snapshot(snapshot.Scope, snapshot.Values.Where(v => v.Key == key).ToDictionary());
-    }
+    public IGlobalAppSettingsSnapshot GetSnapshotForGlobalScope(string? scope = null, bool cached = false)
+        => GetSnapshot(SettingsScopes.Global, cached);
 
     public Task<IGlobalAppSettingsUpdater> GetUpdaterForGlobalScopeAsync(CancellationToken cancellationToken = default)
         => GetUpdaterAsync(SettingsScopes.Global, cancellationToken);
@@ -65,8 +48,15 @@ public class GlobalAppSettings(IDbContextFactory<ServerDbContext> dbContextFacto
     private async Task<IGlobalAppSettingsUpdater> GetUpdaterAsync(string scope, CancellationToken cancellationToken)
     {
         var scopeLock = await _updateLock.LockAsync(scope, cancellationToken).ConfigureAwait(false);
-        var values = ((Snapshot)GetSnapshot(scope)).Values;
-        return new Updater(scope, values, scopeLock, this);
+        try
+        {
+            return new Updater(scope, ((Snapshot)GetSnapshot(scope)).Values, scopeLock, this);
+        }
+        catch
+        {
+            scopeLock.Dispose();
+            throw;
+        }
     }
 
     private class Snapshot(string scope, Dictionary<string, string> values) : IGlobalAppSettingsSnapshot

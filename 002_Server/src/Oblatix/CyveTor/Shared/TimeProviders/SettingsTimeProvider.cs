@@ -5,5 +5,5 @@ namespace Oblatix.CyveTor.Shared.TimeProviders;
 
 public static class SettingsTimeProvider
 {
-    public static TimeProvider Current { get; set; } = TimeProvider.System;
+    public static TimeProvider Current { get; } = TimeProvider.System;
 }
