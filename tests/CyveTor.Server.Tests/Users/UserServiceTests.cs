@@ -1,6 +1,8 @@
+using System.Net;
 using Autofac;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using Oblatix.CyveTor.Server.Data;
 using Oblatix.CyveTor.Server.Security;
 using Oblatix.CyveTor.Server.Users;
@@ -124,6 +126,25 @@ public class UserServiceTests(ServerFactory server) : IClassFixture<ServerFactor
         await Users.LockUserAsync(new CyveTorUser("moved@example.com", lockSecret: "L"), default);
         await Users.SetMailErrorAsync(user.Id, "bounced", default);
         Assert.Equal("bounced", (await LoadAsync(user.Id)).MailError);
+    }
+
+    [Fact]
+    public async Task SignInWithTheNewEmailAfterAnEmailChange()
+    {
+        using var fresh = new ServerFactory();
+        var owner = Assert.Single(await fresh.Container.Resolve<IUserDatabase>().GetAllUsersAsync());
+        var oldToken = TripleDesCipher.DecryptText(owner.Token!);
+
+        await fresh.Container.Resolve<IUserService>().ChangeUserEmailAsync(owner.Id, "Owner.New@example.com", default);
+        var response = await fresh.CreateClient().PostAsync("/token", new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["grant_type"] = "password", ["username"] = "owner.new@example.com", ["password"] = "owner-password",
+        }));
+        var token = (string?)JObject.Parse(await response.Content.ReadAsStringAsync())["token"];
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await fresh.CreateClient(token).GetAsync("/ui-api/mytimelines")).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await fresh.CreateClient(oldToken).GetAsync("/ui-api/mytimelines")).StatusCode);
     }
 
     [Fact]

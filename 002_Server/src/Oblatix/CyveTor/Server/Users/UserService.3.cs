@@ -76,13 +76,13 @@ public partial class UserService : IUserService
         };
 
         // Only accounts with a stored password are reset: the existing hash is passed through, and
-        // the other two arguments are Argon2 hashes of newly generated tokens.
+        // the other two arguments are newly generated tokens, 3DES-encrypted as the other writers store them.
         if (serverUser.Password is not null)
         {
             serverUser = serverUser.ResetPasswordHard(
                 serverUser.Password,
-                _tokenGenerator.Generate().Argon2Hash(),
-                _tokenGenerator.Generate().Argon2Hash()
+                TripleDesCipher.EncryptText(_tokenGenerator.Generate()),
+                TripleDesCipher.EncryptText(_tokenGenerator.Generate())
             );
         }
 
