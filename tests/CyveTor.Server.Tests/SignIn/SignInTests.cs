@@ -63,16 +63,21 @@ public class SignInTests(ServerFactory server) : IClassFixture<ServerFactory>
         Assert.Equal("invalid_grant", (string?)(await PostAsync(server.CreateClient(), Form("grant_type=password&username=legacy&password=old-secret"))).Item2["error"]);
     }
 
-    [Fact]
-    public async Task UnauthorizedAnswerLinksTheTokenPath()
+    [Theory]
+    [InlineData("text/json", "text/json")]
+    [InlineData("application/json, text/json", "application/json")]
+    public async Task UnauthorizedAnswerLinksTheTokenPath(string accept, string contentType)
     {
-        var request = new HttpRequestMessage(HttpMethod.Get, "/ui-api/license");
-        request.Headers.Accept.ParseAdd("text/json");
+        // Sent as one header line, the way a browser or curl sends it.
+        var context = await server.Server.SendAsync(c =>
+        {
+            c.Request.Method = "GET";
+            c.Request.Path = "/ui-api/license";
+            c.Request.Headers.Accept = accept;
+        });
 
-        var response = await server.CreateClient().SendAsync(request);
-
-        Assert.Equal((HttpStatusCode.Unauthorized, "text/json"), (response.StatusCode, response.Content.Headers.ContentType!.MediaType));
-        var link = Assert.Single(JObject.Parse(await response.Content.ReadAsStringAsync())["links"]!);
+        Assert.Equal((401, contentType), (context.Response.StatusCode, context.Response.ContentType!.Split(';')[0]));
+        var link = Assert.Single(JObject.Parse(await new StreamReader(context.Response.Body).ReadToEndAsync())["links"]!);
         Assert.Equal(("cyvetor/token", "/token"), ((string?)link["rel"], (string?)link["href"]));
     }
 

@@ -52,6 +52,8 @@ public class UserServiceTests(ServerFactory server) : IClassFixture<ServerFactor
 
         Assert.Equal(("CyveTor", "second", true), (created.UserType, created.UserKey, created.Archived));
         Assert.Equal(PasswordVerificationResult.SuccessRehashNeeded, Verify(created, "first-secret"));
+        await Users.SaveAsync(created with { DisplayName = "Second user" });
+        Assert.Equal("Second user", (await LoadAsync(created.Id)).DisplayName);
         await Assert.ThrowsAsync<ArgumentException>(() => Users.CreateUserAsync(new CyveTorUser("x", lockSecret: "") { Email = "x@example.com" }, default));
         await Assert.ThrowsAsync<ArgumentException>(() => Users.CreateUserAsync(new CyveTorUser("y", lockSecret: "s") { Email = "not-an-email" }, default));
     }
@@ -201,8 +203,9 @@ public class UserServiceTests(ServerFactory server) : IClassFixture<ServerFactor
         // The directory's form renames every clash, of any user type, in one transaction.
         var third = await Database.SaveAsync(ServerUser.CreateNew("CyveTor", "twin-a", "Twin", null));
         var fourth = await Database.SaveAsync(ServerUser.CreateNew("CyveTor", "twin-b", "twin", null));
+        var fifth = await Database.SaveAsync(ServerUser.CreateNew("CyveTor", "twin-c", "TWIN", null));
         await Users.RenameDuplicateUsernamesAsync(default);
-        Assert.Equal(("Twin", "twin-1"), ((await LoadAsync(third.Id)).Username, (await LoadAsync(fourth.Id)).Username));
+        Assert.Equal(("Twin", "twin-1", "TWIN-2"), ((await LoadAsync(third.Id)).Username, (await LoadAsync(fourth.Id)).Username, (await LoadAsync(fifth.Id)).Username));
     }
 
     [Fact]

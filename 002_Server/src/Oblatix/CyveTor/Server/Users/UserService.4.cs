@@ -1,5 +1,5 @@
 /*
- * Looks up a user by type and key or by id, deactivates or soft-deletes the single match and saves
+ * Looks up a user by type and key or by id, saves the caller's user over the single match or deletes
  * it. After a delete is saved, the saved user is passed to RemoveAllUserReferencesAsync. Custom
  * work-time entries are removed from the shared app settings through an updater whose scope
  * depends on whether multitenancy is on. User-type timelines whose key matches the user id are
@@ -35,11 +35,10 @@ namespace Oblatix.CyveTor.Server.Users
                 return null;
             }
 
-            // Whatever Deactivate returns is what gets saved and returned, not the user as it was
-            // read.
-            var deactivatedUser = user.Deactivate();
+            // The caller's user is saved over the stored match and returned.
+            var updatedUser = serverUser with { Id = user.Id };
 
-            return await _userDatabase.SaveAsync(deactivatedUser, cancellationToken).ConfigureAwait(false);
+            return await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task DeleteAsync(int userId, CancellationToken cancellationToken = default)

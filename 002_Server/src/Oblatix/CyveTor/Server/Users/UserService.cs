@@ -249,11 +249,12 @@ public partial class UserService : IUserService
                     }
 
                     // The new name is PriorDomain-PriorUsername when both prior values exist,
-                    // otherwise the current name with -1 appended: a user with PriorDomain OLD and
-                    // PriorUsername bob becomes OLD-bob, and one without them becomes bob-1.
+                    // otherwise the current name with its place in the group appended: a user with
+                    // PriorDomain OLD and PriorUsername bob becomes OLD-bob, and the second and
+                    // third bob without them become bob-1 and bob-2.
                     var username = duplicateUsername.PriorDomain is not null && duplicateUsername.PriorUsername is not null ?
                         $"{duplicateUsername.PriorDomain}-{duplicateUsername.PriorUsername}" :
-                        $"{duplicateUsername.Username}-1";
+                        $"{duplicateUsername.Username}-{duplicateUsernames.IndexOf(duplicateUsername)}";
 
                     await _userDatabase.UpdateAsync(Guid.NewGuid(), duplicateUsername.WithUsername(username));
                     renamedUsers.Add(duplicateUsername);

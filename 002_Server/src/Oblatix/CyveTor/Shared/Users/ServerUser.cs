@@ -111,11 +111,6 @@ public record ServerUser
 
     public ServerUser Archive() => this with { Archived = true };
 
-    /// <summary>
-    /// The same as Archive: an archived user is no longer an active one.
-    /// </summary>
-    public ServerUser Deactivate() => Archive();
-
     public ServerUser Delete() => this with { Deleted = true };
 
     public ServerUser Lock(string lockSecret) => this with { LockSecret = lockSecret };

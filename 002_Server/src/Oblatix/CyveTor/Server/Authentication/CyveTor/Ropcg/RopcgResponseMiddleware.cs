@@ -43,7 +43,7 @@ public class RopcgResponseMiddleware
       var writeContext = new OutputFormatterWriteContext(context.Response.HttpContext, writerFactory.CreateWriter, typeof(V3HomeResource), resource);
       string mediaTypes = context.Request.Headers[HeaderNames.Accept].FirstOrDefault()
         ?? context.Request.Headers[HeaderNames.ContentType].FirstOrDefault() ?? "";
-      string? selectedMediaTypes = jsonOutputFormatter.SupportedMediaTypes.SingleOrDefault(smt => mediaTypes.Split(',').Select(a => a.Trim()).Any(c => c.Equals(smt, StringComparison.OrdinalIgnoreCase)));
+      string? selectedMediaTypes = jsonOutputFormatter.SupportedMediaTypes.FirstOrDefault(smt => mediaTypes.Split(',').Select(a => a.Trim()).Any(c => c.Equals(smt, StringComparison.OrdinalIgnoreCase)));
       if (selectedMediaTypes != null)
       {
         writeContext.ContentType = selectedMediaTypes;
