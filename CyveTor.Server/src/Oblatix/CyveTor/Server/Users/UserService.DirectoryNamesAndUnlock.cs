@@ -57,23 +57,23 @@ namespace Oblatix.CyveTor.Server.Users
         {
             using (Profiler.Task("UserService.UnlockUserAsync"))
             {
-                var u = (CyveTorUser) user;
+                var cyveTorUser = (CyveTorUser)user;
 
-                if (String.IsNullOrEmpty(u.LockSecret) || String.IsNullOrEmpty(u.Password) || String.IsNullOrEmpty(u.Token) || String.IsNullOrEmpty(u.CookieSecret))
+                if (String.IsNullOrEmpty(cyveTorUser.LockSecret) || String.IsNullOrEmpty(cyveTorUser.Password) || String.IsNullOrEmpty(cyveTorUser.Token) || String.IsNullOrEmpty(cyveTorUser.CookieSecret))
                 {
                     throw new ArgumentException("UnlockUser arguments are missing.");
                 }
 
                 var userInDb = (await _userDatabase.GetAsync(
-                    UserDatabaseQuery.All.WithUserTypeAndKey(u.UserType, u.UserKey), CancellationToken.None)
+                    UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), CancellationToken.None)
                     .ConfigureAwait(false)).SingleOrDefault();
 
-                if (userInDb?.LockSecret == null || !LockSecretsMatch(TripleDesCipher.DecryptText(userInDb.LockSecret), u.LockSecret)) return null;
+                if (userInDb?.LockSecret == null || !LockSecretsMatch(TripleDesCipher.DecryptText(userInDb.LockSecret), cyveTorUser.LockSecret)) return null;
 
-                var secretHash = _passwordHasher.HashPassword(u.Password);
-                var token = TripleDesCipher.EncryptText(u.Token);
-                var cookieSecret = TripleDesCipher.EncryptText(u.CookieSecret);
-                var unlocked = userInDb.Unlock(secretHash, token, cookieSecret);
+                var passwordHash = _passwordHasher.HashPassword(cyveTorUser.Password);
+                var token = TripleDesCipher.EncryptText(cyveTorUser.Token);
+                var cookieSecret = TripleDesCipher.EncryptText(cyveTorUser.CookieSecret);
+                var unlocked = userInDb.Unlock(passwordHash, token, cookieSecret);
                 return await _userDatabase.SaveAsync(unlocked, cancellationToken).ConfigureAwait(false);
             }
         }

@@ -23,27 +23,27 @@ namespace Oblatix.CyveTor.Server.Users
                 .ToDictionary(a => a.Key, a => a.ToArray())
                 .Where(a => a.Value.Length > 1);
 
-            foreach (var (key, users2) in duplicates)
+            foreach (var (username, sameNameUsers) in duplicates)
             {
                 var windowsUser = _effectiveAuthenticationTypeReader.Value == "Windows"
-                    ? _windowsUserFinder.Find(key)
+                    ? _windowsUserFinder.Find(username)
                     : null;
 
                 var activeUser = windowsUser != null
-                    ? users2.SingleOrDefault(a => a.UserKey == windowsUser.Key) ?? users2[0]
-                    : users2[0];
+                    ? sameNameUsers.SingleOrDefault(a => a.UserKey == windowsUser.Key) ?? sameNameUsers[0]
+                    : sameNameUsers[0];
 
-                int c = 0;
+                int renameCount = 0;
 
-                foreach (var user in users2.Where(a => a.UserKey != activeUser.UserKey))
+                foreach (var user in sameNameUsers.Where(a => a.UserKey != activeUser.UserKey))
                 {
-                    var rename = user.Username + "_old" + (c == 0 ? "" : c.ToString());
+                    var rename = user.Username + "_old" + (renameCount == 0 ? "" : renameCount.ToString());
 
                     await _userDatabase.SaveAsync(user.Update(rename, user.DisplayName, user.UserKey), cancellationToken).ConfigureAwait(false);
 
                     ApplicationLog.WriteInfo($"User with id {user.UserId} renamed from {user.Username} to {rename}.");
 
-                    c++;
+                    renameCount++;
                 }
             }
         }
@@ -71,9 +71,7 @@ namespace Oblatix.CyveTor.Server.Users
             var token = TripleDesCipher.EncryptText(cyveTorUser.Token);
             var cookieSecret = TripleDesCipher.EncryptText(cyveTorUser.CookieSecret);
 
-            var saved = await _userDatabase.SaveAsync(serverUser.ResetPassword(password, token, cookieSecret), cancellationToken).ConfigureAwait(false);
-
-            return saved;
+            return await _userDatabase.SaveAsync(serverUser.ResetPassword(password, token, cookieSecret), cancellationToken).ConfigureAwait(false);
         }
     }
 }

@@ -28,9 +28,7 @@ namespace Oblatix.CyveTor.Server.Users
             
             var updatedUser = user.ResetPasswordHard(passwordHash, token, cookieSecret);
 
-            var savedUser = await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
-
-            return savedUser;
+            return await _userDatabase.SaveAsync(updatedUser, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task<ServerUser> SetPrimaryTeamAsync(int userId, int? primaryTeamId, CancellationToken cancellationToken)
@@ -44,9 +42,7 @@ namespace Oblatix.CyveTor.Server.Users
 
             user = user.SetPrimaryTeamId(primaryTeamId);
 
-            var savedUser = await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
-
-            return savedUser;
+            return await _userDatabase.SaveAsync(user, cancellationToken).ConfigureAwait(false);
         }
 
         public async Task SetMailErrorAsync(int userId, string? mailError, CancellationToken cancellationToken)

@@ -24,13 +24,13 @@ public partial class UserService : IUserService
 
         // The cast throws InvalidCastException when the caller passes any other IUserSource
         // implementation.
-        var userAndKey = (CyveTorUser)user;
-        if (string.IsNullOrEmpty(userAndKey.LockSecret))
+        var cyveTorUser = (CyveTorUser)user;
+        if (string.IsNullOrEmpty(cyveTorUser.LockSecret))
             throw new ArgumentException("LockUser arguments are missing.");
 
         // SingleOrDefault throws if more than one user shares this type and key.
         var existingUser = (await _userDatabase.GetAsync(
-            UserDatabaseQuery.All.WithUserTypeAndKey(userAndKey.UserType, userAndKey.UserKey), cancellationToken)
+            UserDatabaseQuery.All.WithUserTypeAndKey(cyveTorUser.UserType, cyveTorUser.UserKey), cancellationToken)
             .ConfigureAwait(false))
             .SingleOrDefault();
 
@@ -38,7 +38,7 @@ public partial class UserService : IUserService
         if (existingUser is null)
             return null;
 
-        var lockedUser = existingUser.Lock(TripleDesCipher.EncryptText(userAndKey.LockSecret));
+        var lockedUser = existingUser.Lock(TripleDesCipher.EncryptText(cyveTorUser.LockSecret));
 
         return await _userDatabase.SaveAsync(lockedUser, cancellationToken)
             .ConfigureAwait(false);

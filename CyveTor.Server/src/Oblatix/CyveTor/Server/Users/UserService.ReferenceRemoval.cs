@@ -31,37 +31,37 @@ namespace Oblatix.CyveTor.Server.Users
             // Each statement deletes the user's rows from one table directly in the database,
             // bypassing the change tracker. Any error stops the sequence, leaving the earlier
             // deletions in place.
-            await _serverDataReadOnly.UserTeam
+            await _dbContext.UserTeam
                 .Where(x => x.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
             await DeleteCustomWorkTimeSettingsAsync(user.Id, cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.UserGroup
+            await _dbContext.UserGroup
                 .Where(g => g.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.UserServerEvent
+            await _dbContext.UserServerEvent
                 .Where(e => e.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.UserServerSetting
+            await _dbContext.UserServerSetting
                 .Where(e => e.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.VisibleTagUserTag
+            await _dbContext.VisibleTagUserTag
                 .Where(e => e.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.UserPersonalPreferenceSetting
+            await _dbContext.UserPersonalPreferenceSetting
                 .Where(e => e.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await _serverDataReadOnly.UserTag
+            await _dbContext.UserTag
                 .Where(e => e.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
-            await (await _dataFactory.GetQueryableAsync<ServerSettingPatch>(cancellationToken).ConfigureAwait(false))
+            await (await _dbContext.GetQueryableAsync<ServerSettingPatch>(cancellationToken).ConfigureAwait(false))
                 .Where(x => x.UserId == user.Id)
                 .ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
 
@@ -74,14 +74,14 @@ namespace Oblatix.CyveTor.Server.Users
         private async Task DeleteCustomWorkTimeSettingsAsync(int userId, CancellationToken cancellationToken)
         {
             // Only the first custom work-time settings row for the user is examined.
-            var customWorkTimeSettings = await _serverDataReadOnly.CustomWorkTimeSettings.FirstOrDefaultAsync(x => x.UserId == userId, cancellationToken).ConfigureAwait(false);
-            if (customWorkTimeSettings?.FixedLargeContext?.Id is { } custWorkTimeSettingsId)
+            var customWorkTimeSettings = await _dbContext.CustomWorkTimeSettings.FirstOrDefaultAsync(x => x.UserId == userId, cancellationToken).ConfigureAwait(false);
+            if (customWorkTimeSettings?.FixedLargeContext?.Id is { } fixedLargeContextId)
             {
                 // The reference is cleared and saved before the FixedLargeContext row is deleted,
                 // so the settings row no longer points at the row being removed.
                 customWorkTimeSettings.FixedLargeContext = null;
-                await _serverDataReadOnly.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
-                await _serverDataReadOnly.FixedLargeContexts.Where(x => x.Id == custWorkTimeSettingsId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
+                await _dbContext.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
+                await _dbContext.FixedLargeContexts.Where(x => x.Id == fixedLargeContextId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
             }
         }
 
@@ -89,8 +89,8 @@ namespace Oblatix.CyveTor.Server.Users
         {
             // Activities are deleted before their timelines because each activity is filtered
             // through its parent Timeline.
-            await _serverDataReadOnly.TimelineActivities.Where(x => x.Timeline!.UserId == userId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
-            await _serverDataReadOnly.Timelines.Where(x => x.UserId == userId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
+            await _dbContext.TimelineActivities.Where(x => x.Timeline!.UserId == userId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
+            await _dbContext.Timelines.Where(x => x.UserId == userId).ExecuteDeleteAsync(cancellationToken).ConfigureAwait(false);
         }
 
         public IUserSource CreateUserSource(

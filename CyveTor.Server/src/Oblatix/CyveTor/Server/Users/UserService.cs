@@ -90,8 +90,8 @@ public partial class UserService : IUserService
     private readonly ApiTokenDatabase? _apiTokenDatabase;
     private readonly ApiUsageDatabase? _apiUsageDatabase;
     private readonly DirectoryAccountStateDatabase? _directoryAccountStateDatabase;
-    // The data context, the settings and the logger under the names that the other parts use.
-    private readonly ServerDbContext _serverDataReadOnly;
+    // The data context and the settings; _dataFactory, _licenceManager and _log hold the same instances as _dbContext, _licenseReader and _logger.
+    private readonly ServerDbContext _dbContext;
     private readonly ServerDbContext _dataFactory;
     private readonly IConfiguration _configuration;
     private readonly LicenseProvider2 _licenceManager;
@@ -102,7 +102,7 @@ public partial class UserService : IUserService
     /// </summary>
     public bool CanEditUsers => true;
 
-    // If there are N concurrent calls to this method, it means N users are trying to log in at the same time.
+    // If there are N concurrent calls to GetOrCreateUserAsync, it means N users are trying to log in at the same time.
     // This lock makes the part of login process that loads and modifies the User entity single threaded for each user.
     // This makes sure that even if the same user tries to login N+ times at the same time, it still will only create User a maximum of 1 time
     // Static, since the service is made per lifetime scope (it holds the scope's data context).
@@ -126,7 +126,7 @@ public partial class UserService : IUserService
         AssignmentUpdaterFactory assignmentUpdaterFactory,
         TimeProvider timeProvider, RuntimeContext runtimeContext, AiTagRunLogDatabase aiTagRunLogDatabase,
         ChatRunRegistry chatRunRegistry, ITimesheetDatabase timesheetDatabase,
-        ServerDbContext serverDataReadOnly, IConfiguration configuration,
+        ServerDbContext dbContext, IConfiguration configuration,
         AuthTokenDatabase? authTokenDatabase = null,
         AuthAuthorizationDatabase? authAuthorizationDatabase = null,
         ApiTokenDatabase? apiTokenDatabase = null,
@@ -162,8 +162,8 @@ public partial class UserService : IUserService
         _timesheetDatabase = timesheetDatabase;
         _licenseReader = serviceProvider.GetRequiredService<LicenseProvider2>();
         _licenceManager = _licenseReader;
-        _serverDataReadOnly = serverDataReadOnly;
-        _dataFactory = serverDataReadOnly;
+        _dbContext = dbContext;
+        _dataFactory = dbContext;
         _configuration = configuration;
         _log = logger;
         _aiTagRunLogDatabase = aiTagRunLogDatabase;
