@@ -139,7 +139,7 @@ containerBuilder.RegisterType<DocumentDatabaseWithCachingFactory>().SingleInstan
 containerBuilder.RegisterType<DocumentDatabasesStartupService>().As<IStartupService>();
 containerBuilder.RegisterType<DataAccessApi>().SingleInstance();
 containerBuilder.RegisterType<DataProvider>().As<IDataProvider>().SingleInstance();
-containerBuilder.RegisterType<TripleDesE>().As<IE>().SingleInstance();
+containerBuilder.RegisterType<TripleDesEncryptionService>().As<IEncryptionService>().SingleInstance();
 containerBuilder.RegisterType<ConnectWiseTagCombinationStore>().As<ITagCombinationStore>().SingleInstance();
 containerBuilder.RegisterType<TagCombinationsCache>().SingleInstance();
 containerBuilder.RegisterType<TagDaySummaryReader>().SingleInstance();

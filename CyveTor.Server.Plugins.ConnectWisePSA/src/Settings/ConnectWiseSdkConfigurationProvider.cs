@@ -10,14 +10,14 @@ namespace CyveTor.Server.Plugins.ConnectWisePSA.Settings;
 
 public static class ConnectWiseSdkConfigurationProvider
 {
-    public static Configuration CreateConnectWiseApiConfigurationFromSettings(IGlobalAppSettingsSnapshot settings, IE ie)
+    public static Configuration CreateConnectWiseApiConfigurationFromSettings(IGlobalAppSettingsSnapshot settings, IEncryptionService encryptionService)
     {
         var connectWiseSettings = settings.GetConnectWiseSettings();
         return new Configuration
         {
             BasePath = connectWiseSettings.ServerUrl,
             Username = $"{connectWiseSettings.CompanyId}+{connectWiseSettings.PublicKey}",
-            Password = ie.Decrypt(connectWiseSettings.EncryptedPrivateKey)
+            Password = encryptionService.Decrypt(connectWiseSettings.EncryptedPrivateKey)
         };
     }
 }

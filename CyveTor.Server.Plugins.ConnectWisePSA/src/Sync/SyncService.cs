@@ -42,7 +42,7 @@ public class SyncService(
     UserContextFactory userContextFactory,
     IUserContextScopeFactory userContextScopeFactory,
     IMultitenancySettings multitenancySettings,
-    IE ie,
+    IEncryptionService encryptionService,
     ConnectWiseUpdater connectWiseUpdater,
     ConnectWiseSyncedTimeEntriesProvider syncedTimeEntriesProvider,
     SyncReportService syncReportService,
@@ -204,7 +204,7 @@ public class SyncService(
             logger.LogInformation($"ConnectWise sync, syncing {daySummaries.Length} days summaries");
 
             var connectWiseConfig = ConnectWiseSdkConfigurationProvider
-                .CreateConnectWiseApiConfigurationFromSettings(settings, ie);
+                .CreateConnectWiseApiConfigurationFromSettings(settings, encryptionService);
             // Several server users may map to one ConnectWise identifier, so identifiers are
             // deduplicated; this read stops at today while the summary query ends a day later.
             var ownTimeEntries = await ownTimeEntriesReader.ReadAsync(

@@ -19,7 +19,7 @@ namespace CyveTor.Server.Plugins.ConnectWisePSA.Sync.Update;
 public class ConnectWiseUpdater(
     IDataProvider dataProvider,
     GlobalAppSettings appSettings,
-    IE ie,
+    IEncryptionService encryptionService,
     ConnectWiseSyncedTimeEntriesProvider syncedTimeEntriesProvider)
 {
     public async Task UpdateTimeEntryWithCyveTorTagAsync(TimeEntry timeEntry, CancellationToken cancellationToken)
@@ -71,5 +71,5 @@ public class ConnectWiseUpdater(
     }
 
     private Connectwise.Client.Configuration CreateConfiguration()
-        => ConnectWiseSdkConfigurationProvider.CreateConnectWiseApiConfigurationFromSettings(appSettings.GetSnapshot(), ie);
+        => ConnectWiseSdkConfigurationProvider.CreateConnectWiseApiConfigurationFromSettings(appSettings.GetSnapshot(), encryptionService);
 }

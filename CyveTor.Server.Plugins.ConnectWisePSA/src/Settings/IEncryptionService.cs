@@ -4,7 +4,7 @@
  */
 namespace CyveTor.Server.Plugins.ConnectWisePSA.Settings;
 
-public interface IE
+public interface IEncryptionService
 {
     string Decrypt(string encryptedText);
 }

@@ -3,7 +3,7 @@
  */
 namespace CyveTor.Server.Plugins.ConnectWisePSA.Settings;
 
-public class TripleDesE : IE
+public class TripleDesEncryptionService : IEncryptionService
 {
     public string Decrypt(string encryptedText) => TripleDesCipher.DecryptText(encryptedText);
 }
