@@ -17,10 +17,10 @@ namespace CyveTor.Server.Plugins.ConnectWisePSA.DataAccess;
 public class DataProvider : IDataProvider
 {
   /// <summary>
-  /// Page size for every paged read in this class, not only time entries; a page of exactly this
-  /// size is taken to mean more pages may follow.
+  /// Page size for every paged read in this class; a page of exactly this size is taken to mean
+  /// more pages may follow.
   /// </summary>
-  private const int TimeEntriesPerPage = 1000;
+  private const int PageSize = 1000;
   /// <summary>
   /// Caps how many ids go into one "id in (...)" condition, so larger id sets are split across
   /// several queries.
@@ -58,8 +58,8 @@ public class DataProvider : IDataProvider
   {
     var chargeCodeList = new List<ChargeCode>();
     ChargeCode[] result;
-    var maxTicketLimit = ticketsLimit is 0 or null ? (int?)null : ticketsLimit;
-    var limitPerPage = maxTicketLimit is null ? TimeEntriesPerPage : Math.Min(maxTicketLimit.Value, TimeEntriesPerPage);
+    var maxTicketLimit = ticketsLimit is 0 or null ? null : ticketsLimit;
+    var limitPerPage = maxTicketLimit is null ? PageSize : Math.Min(maxTicketLimit.Value, PageSize);
     var page = 1;
     var chargeCodesApi = new ChargeCodesApi(configuration);
     do
@@ -105,7 +105,7 @@ public class DataProvider : IDataProvider
   /// </summary>
   public async Task<MemberInfo[]> GetMembers(Configuration configuration, CancellationToken cancellationToken)
   {
-    const int limitPerPage = TimeEntriesPerPage;
+    const int limitPerPage = PageSize;
     var page = 1;
     var memberList = new List<MemberInfo>();
     var membersApi = new MemberInfosApi(configuration);
@@ -144,10 +144,10 @@ public class DataProvider : IDataProvider
       closedDate = DateOnly.FromDateTime(_timeProvider.GetUtcDateTimeNow().AddDays(-closedInLastDays.Value));
     }
 
-    var chargeCodeList = new List<Ticket>();
+    var serviceTicketList = new List<Ticket>();
     Ticket[] result;
-    var maxTicketLimit = ticketsLimit is 0 or null ? (int?)null : ticketsLimit;
-    var limitPerPage = maxTicketLimit is null ? TimeEntriesPerPage : Math.Min(maxTicketLimit.Value, TimeEntriesPerPage);
+    var maxTicketLimit = ticketsLimit is 0 or null ? null : ticketsLimit;
+    var limitPerPage = maxTicketLimit is null ? PageSize : Math.Min(maxTicketLimit.Value, PageSize);
     var page = 1;
     var ticketsApi = new TicketsApi(configuration);
     do
@@ -162,8 +162,8 @@ public class DataProvider : IDataProvider
           cancellationToken
         )
         .ConfigureAwait(false);
-      chargeCodeList.AddRange(result);
-      if (maxTicketLimit is not null && chargeCodeList.Count >= maxTicketLimit)
+      serviceTicketList.AddRange(result);
+      if (maxTicketLimit is not null && serviceTicketList.Count >= maxTicketLimit)
       {
         break;
       }
@@ -171,7 +171,7 @@ public class DataProvider : IDataProvider
       page++;
     } while (result.Length == limitPerPage);
 
-    return chargeCodeList.ToArray();
+    return serviceTicketList.ToArray();
   }
 
   /// <summary>
@@ -193,8 +193,8 @@ public class DataProvider : IDataProvider
 
     var projectTicketList = new List<ProjectTicket>();
     ProjectTicket[] result;
-    var maxTicketLimit = ticketsLimit is 0 or null ? (int?)null : ticketsLimit;
-    var limitPerPage = maxTicketLimit is null ? TimeEntriesPerPage : Math.Min(maxTicketLimit.Value, TimeEntriesPerPage);
+    var maxTicketLimit = ticketsLimit is 0 or null ? null : ticketsLimit;
+    var limitPerPage = maxTicketLimit is null ? PageSize : Math.Min(maxTicketLimit.Value, PageSize);
     var page = 1;
     var projectTicketsApi = new ProjectTicketsApi(configuration);
     do
@@ -233,7 +233,7 @@ public class DataProvider : IDataProvider
   )
   {
     var createdDate = _timeProvider.GetUtcDateTimeNow().AddHours(-1);
-    var limitPerPage = TimeEntriesPerPage;
+    var limitPerPage = PageSize;
     var page = 1;
     var chargeCodeList = new List<ChargeCode>();
     var chargeCodesApi = new ChargeCodesApi(configuration);
@@ -271,8 +271,8 @@ public class DataProvider : IDataProvider
     CancellationToken cancellationToken
   )
   {
-    var createdDate = _timeProvider.GetUtcDateTimeNow().AddHours(-1);
-    var limitPerPage = TimeEntriesPerPage;
+    var lastUpdatedOnOrAfter = _timeProvider.GetUtcDateTimeNow().AddHours(-1);
+    var limitPerPage = PageSize;
     var page = 1;
     var serviceTicketList = new List<Ticket>();
     var ticketsApi = new TicketsApi(configuration);
@@ -285,7 +285,7 @@ public class DataProvider : IDataProvider
           page: page,
           pageSize: limitPerPage,
           closedDate: null,
-          lastUpdatedOnOrAfter: createdDate,
+          lastUpdatedOnOrAfter: lastUpdatedOnOrAfter,
           cancellationToken
         )
         .ConfigureAwait(false);
@@ -311,9 +311,9 @@ public class DataProvider : IDataProvider
     CancellationToken cancellationToken
   )
   {
-    var createdDate = _timeProvider.GetUtcDateTimeNow().AddHours(-1);
+    var lastUpdatedOnOrAfter = _timeProvider.GetUtcDateTimeNow().AddHours(-1);
     var projectTicketList = new List<ProjectTicket>();
-    var limitPerPage = TimeEntriesPerPage;
+    var limitPerPage = PageSize;
     var page = 1;
     var projectTicketsApi = new ProjectTicketsApi(configuration);
     ProjectTicket[] result;
@@ -325,7 +325,7 @@ public class DataProvider : IDataProvider
           page: page,
           pageSize: limitPerPage,
           closedDate: null,
-          lastUpdatedOnOrAfter: createdDate,
+          lastUpdatedOnOrAfter: lastUpdatedOnOrAfter,
           cancellationToken
         ).ConfigureAwait(false);
       projectTicketList.AddRange(result);
@@ -451,11 +451,11 @@ public class DataProvider : IDataProvider
     TimeEntry[] result;
     do
     {
-      result = await _dataAccessApi.DoGetTimeEntriesAsync(timeEntriesApi, conditions, page, TimeEntriesPerPage, cancellationToken)
+      result = await _dataAccessApi.DoGetTimeEntriesAsync(timeEntriesApi, conditions, page, PageSize, cancellationToken)
         .ConfigureAwait(false);
       timeEntries.AddRange(result);
       page++;
-    } while (result.Length == TimeEntriesPerPage);
+    } while (result.Length == PageSize);
 
     return timeEntries.ToArray();
   }

@@ -151,15 +151,15 @@ public class SyncService(
     private async Task DoSyncActivitiesToConnectWiseForTenant(ServerUser[] users, CancellationToken cancellationToken)
     {
         var settings = appSettings.GetSnapshot();
-        var connectWiseConfiguration = settings.GetConnectWiseSettings();
+        var connectWiseSettings = settings.GetConnectWiseSettings();
 
         // A missing ConnectWise configuration counts as disabled.
-        if (connectWiseConfiguration?.SyncToConnectWise != true)
+        if (connectWiseSettings?.SyncToConnectWise != true)
         {
             return;
         }
 
-        var connectWiseUsersByServerUserId = GetConnectWiseUsersByServerIdAsync(users);
+        var connectWiseUsersByServerUserId = GetConnectWiseUsersByServerUserId(users);
         // Users without a configured ConnectWise identifier are absent from the map; when none
         // remain, nothing is read or reported.
         if (connectWiseUsersByServerUserId.Count == 0)
@@ -285,9 +285,9 @@ public class SyncService(
         }
     }
 
-    private Dictionary<int, string> GetConnectWiseUsersByServerIdAsync(ServerUser[] users)
+    private Dictionary<int, string> GetConnectWiseUsersByServerUserId(ServerUser[] users)
     {
-        var settings = new Dictionary<int, string>();
+        var connectWiseUsersByServerUserId = new Dictionary<int, string>();
 
         foreach (var user in users)
         {
@@ -299,10 +299,10 @@ public class SyncService(
             // throws if the same user id appears twice.
             if (configuredUser?.Identifier is not null)
             {
-                settings.Add(user.UserId, configuredUser.Identifier);
+                connectWiseUsersByServerUserId.Add(user.UserId, configuredUser.Identifier);
             }
         }
 
-        return settings;
+        return connectWiseUsersByServerUserId;
     }
 }

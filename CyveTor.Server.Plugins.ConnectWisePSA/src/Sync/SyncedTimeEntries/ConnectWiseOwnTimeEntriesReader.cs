@@ -49,7 +49,7 @@ public class ConnectWiseOwnTimeEntriesReader
         // A null Notes falls to false through the ?? operator, so entries without notes are
         // dropped. The suffix check is case-sensitive and includes the leading space.
         var marked = markedTimeEntries
-            .Where(t => t.Notes?.EndsWith(" [CyveTor]") ?? false)
+            .Where(t => t.Notes?.EndsWith(CyveTorMarker.Value) ?? false)
             .ToArray();
 
         // Update saved time entries with new data from ConnectWise marked data

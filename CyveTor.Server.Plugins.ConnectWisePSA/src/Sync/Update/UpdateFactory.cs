@@ -49,7 +49,7 @@ public static class UpdateFactory
 
         updates.AddRange(localTimeEntries.Select(x => new ConnectWiseUpdate(null, LocalTimeEntry.ToTimeEntry(x.Value with
         {
-            Notes = string.IsNullOrEmpty(x.Value.Notes) ? " [CyveTor]" : x.Value.Notes + " [CyveTor]"
+            Notes = string.IsNullOrEmpty(x.Value.Notes) ? CyveTorMarker.Value : x.Value.Notes + CyveTorMarker.Value
         }))));
 
         return [.. updates];
@@ -59,15 +59,15 @@ public static class UpdateFactory
     /// Builds the remote key to match the local one: the member identifier, the TimeStart date,
     /// Billable only for that exact option, and the notes without the marker that creates add.
     /// </summary>
-    private static TimeEntryKey CreateKey(Connectwise.Model.TimeEntry localTimeEntry)
+    private static TimeEntryKey CreateKey(Connectwise.Model.TimeEntry remoteEntry)
     {
-        var notes = localTimeEntry.Notes?.EndsWith(CyveTorMarker.Value) == true ? localTimeEntry.Notes[..^CyveTorMarker.Value.Length] : localTimeEntry.Notes;
+        var notes = remoteEntry.Notes?.EndsWith(CyveTorMarker.Value) == true ? remoteEntry.Notes[..^CyveTorMarker.Value.Length] : remoteEntry.Notes;
         return new TimeEntryKey(
-            localTimeEntry.Member.Identifier,
-            localTimeEntry.ChargeToId,
-            localTimeEntry.ChargeToType,
-            DateOnly.FromDateTime(localTimeEntry.TimeStart),
-            localTimeEntry.BillableOption.GetValueOrDefault() == Connectwise.Model.TimeEntry.BillableOptionEnum.Billable,
+            remoteEntry.Member.Identifier,
+            remoteEntry.ChargeToId,
+            remoteEntry.ChargeToType,
+            DateOnly.FromDateTime(remoteEntry.TimeStart),
+            remoteEntry.BillableOption.GetValueOrDefault() == Connectwise.Model.TimeEntry.BillableOptionEnum.Billable,
             string.IsNullOrEmpty(notes) ? null : notes
         );
     }
