@@ -24,7 +24,7 @@ public partial class GlobalSettingsXmlRepository : IXmlRepository
   {
     IGlobalAppSettingsSnapshot snapshot = _globalAppSettings.GetSnapshotForGlobalScope();
 
-    if (!snapshot.CanUpdate("serverwide"))
+    if (!snapshot.CanUpdate(SettingsScopes.Global))
     {
       throw new InvalidOperationException("Serverwide settings updater not found");
     }

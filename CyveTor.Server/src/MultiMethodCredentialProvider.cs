@@ -3,7 +3,7 @@
  * set in the global settings, or creates and stores a new pair when the value is absent or can't
  * be read. EnsureKeysAsync must finish before Keys is read. It is the only writer of the cached
  * keys and guards the work with an async lock. LoadKeys, FindKey and ToRsaKey turn the stored text
- * back into keys. CreateKey, SaveAsync and ToPublicJwk turn new keys into stored text.
+ * back into keys. CreateKey, SaveAsync and ToJwk turn new keys into stored text.
  */
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -161,8 +161,8 @@ public class MultiMethodCredentialProvider
         {
             Keys =
             {
-                ToPublicJwk(credentialKeys.EncryptionKey, JsonWebKeyUseNames.Enc),
-                ToPublicJwk(credentialKeys.SigningKey, JsonWebKeyUseNames.Sig)
+                ToJwk(credentialKeys.EncryptionKey, JsonWebKeyUseNames.Enc),
+                ToJwk(credentialKeys.SigningKey, JsonWebKeyUseNames.Sig)
             }
         };
         var json = TripleDesCipher.EncryptText(JsonSerializer.Serialize(keySet, OpenIddictSerializer.Default.JsonWebKeySet));
@@ -172,7 +172,7 @@ public class MultiMethodCredentialProvider
         await updater.CommitAsync(cancellationToken).ConfigureAwait(false);
     }
 
-    private static JsonWebKey ToPublicJwk(RsaSecurityKey key, string use)
+    private static JsonWebKey ToJwk(RsaSecurityKey key, string use)
     {
         var jwk = JsonWebKeyConverter.ConvertFromRSASecurityKey(key);
         jwk.Use = use;

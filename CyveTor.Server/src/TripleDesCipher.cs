@@ -8,12 +8,12 @@ internal static class TripleDesCipher
     private static Func<byte[]> _iv; 
     #pragma warning restore CS8618
 
-    internal static void SetFirstKey(byte[] key)
+    internal static void SetKey(byte[] key)
     {
         _key = () => key;
     }
     
-    internal static void SetSecondKey(byte[] iv)
+    internal static void SetIV(byte[] iv)
         => _iv = () => iv;
 
     internal static string EncryptText(string clearText)

@@ -18,7 +18,7 @@ public static class TripleDesKeyFile
         }
 
         var lines = File.ReadAllLines(path);
-        TripleDesCipher.SetFirstKey(Convert.FromBase64String(lines[0]));
-        TripleDesCipher.SetSecondKey(Convert.FromBase64String(lines[1]));
+        TripleDesCipher.SetKey(Convert.FromBase64String(lines[0]));
+        TripleDesCipher.SetIV(Convert.FromBase64String(lines[1]));
     }
 }

@@ -9,7 +9,7 @@ public partial class GlobalSettingsXmlRepository
 {
   private static IReadOnlyCollection<XElement> GetAllElements(IGlobalAppSettingsSnapshot snapshot)
   {
-    var storedElement = snapshot.Get<string>(KEYS);
-    return storedElement == null ? [] : XElement.Parse(TripleDesCipher.DecryptText(storedElement)).Elements().ToArray();
+    var encryptedElements = snapshot.Get<string>(KEYS);
+    return encryptedElements == null ? [] : XElement.Parse(TripleDesCipher.DecryptText(encryptedElements)).Elements().ToArray();
   }
 }
