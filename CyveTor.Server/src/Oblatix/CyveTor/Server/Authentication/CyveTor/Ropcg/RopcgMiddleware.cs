@@ -84,7 +84,7 @@ public class RopcgMiddleware
 
   private async Task WriteResponseAsync(HttpContext context, int statusCode, object response, CancellationToken cancellationToken)
   {
-    using var ___ = Shared.Profiling.Profiler.Task("RopcgMiddleware.WriteResponse");
+    using var _ = Shared.Profiling.Profiler.Task("RopcgMiddleware.WriteResponse");
     context.Response.Headers.Append(Microsoft.Net.Http.Headers.HeaderNames.WWWAuthenticate, "Bearer");
     context.Response.Headers.Append(Microsoft.Net.Http.Headers.HeaderNames.ContentType, Shared.Http.MediaTypes.ApplicationJson);
     context.Response.StatusCode = statusCode;
